@@ -118,7 +118,7 @@ namespace SOLVOVIO.Model
             }
 
 
-            Status = (DaysToExpiry > 0) ? ActivationStatus.Activated : ActivationStatus.Invalid;
+            Status = (DaysToExpiry > 0) ? ActivationStatus.Activated : ActivationStatus.Expired;
         }
 
         private void SetFeaturesActivation(string moduleTxt)

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SdoEng;
-using Utils;
 
 
 namespace SOLVOVIO.Model

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SdoEng;
-using PB.Utils;
 
 namespace SOLVOVIO.Model
 {

@@ -7,7 +7,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using Xceed.Wpf.Toolkit;
-using GeneralClasses.AssertClasses;
 using SOLVOVIO.ViewModel;
 
 namespace SOLVOVIO.View

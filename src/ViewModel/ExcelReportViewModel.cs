@@ -1,4 +1,3 @@
-using SOLVOVIO.Helpers;
 using SOLVOVIO.Model;
 using SOLVOVIO.View;
 using System;

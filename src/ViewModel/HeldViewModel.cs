@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows;
-using SOLVOVIO.Helpers;
 
 namespace SOLVOVIO.ViewModel
 {

@@ -1,8 +1,6 @@
 using Microsoft.Reporting.WinForms;
-using SOLVOVIO.Helpers;
 using SOLVOVIO.Model;
 using System;
-using SOLVOVIO.ViewModel.RBInterface;
 using SOLVOVIO.View;
 using System.Windows.Threading;
 using System.Windows;

@@ -7,7 +7,7 @@ using NLog;
 using System;
 using System.Dynamic;
 using System.Windows;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Data.Entity;
 
 namespace SOLVOVIO.ViewModel

@@ -4,21 +4,16 @@ using System.Data.Entity;
 using System.Dynamic;
 using System.Linq;
 using System.Windows;
-using TalteVio;
 using SOLVOVIO.Model;
-using SOLVOVIO.UtilityHelper;
 using SOLVOVIO.View;
 using System.Windows.Forms;
 using System.Security.Principal;
 using NLog;
 using System.Windows.Documents;
 using System.Windows.Xps;
-using Microsoft.Win32.TaskScheduler;
-using SOLVOVIO.Encryption;
 using System.Linq.Expressions;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Resources;
-using SOLVOVIO.Reports;
 
 namespace SOLVOVIO.ViewModel
 {

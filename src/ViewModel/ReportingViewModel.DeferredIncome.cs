@@ -5,7 +5,7 @@ using System.Windows;
 
 using SOLVOVIO.Model;
 using SOLVOVIO.View;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Data.Entity;
 using NLog;
 

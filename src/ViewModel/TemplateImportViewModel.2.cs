@@ -6,11 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using Microsoft.Win32;
-using SOLVOVIO.Commands;
-using SOLVOVIO.Extensions;
 using SOLVOVIO.Model;
 using SOLVOVIO.View;
-using Xceed;
 using Xceed.Wpf.Toolkit;
 
 namespace SOLVOVIO.ViewModel

@@ -8,10 +8,8 @@ using System.Windows;
 using System.Runtime.CompilerServices;
 using System.IO;
 using System.Data.SqlServerCe;
-using SOLVOVIO.Helpers;
 using SOLVOVIO.Model;
 using SOLVOVIO.Properties;
-using SOLVOVIO.ViewModel.Commands;
 using NLog;
 using Xceed.Wpf.Toolkit;
 

@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using SOLVOVIO.Helpers;
 using SOLVOVIO.Model;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.IO;
 using System.Windows.Data;
 using System.Windows.Input;
 using NLog;
-using Xceed.Wpf.Toolkit.PropertyGrid.Converters;
 
 
 namespace SOLVOVIO.ViewModel

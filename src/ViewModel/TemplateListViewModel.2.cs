@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Data;
 using NLog;
-using SOLVOVIO.Commands;
 using SOLVOVIO.Model;
 using System.Data.Entity;
 using System;
