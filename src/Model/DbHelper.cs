@@ -9,7 +9,6 @@ using System.Linq;
 using System.Windows;
 using NLog;
 using MessageBox = Xceed.Wpf.Toolkit.MessageBox;
-using Encryption = DataAnnotationsValidator.Encryption;
 
 namespace SOLVOVIO.Model
 {
@@ -851,7 +850,7 @@ namespace SOLVOVIO.Model
                 sqlConnectionStringBuilder.UserID = SOLVOVIO.Properties.Settings.Default.RBDBSqlExpressUserName;
                 // The stored password is kept encrypted in the settings and is decrypted each time
                 // the connection string is built.
-                sqlConnectionStringBuilder.Password = DataAnnotationsValidator.Encryption.ToInsecureString(Encryption.DecryptString(SOLVOVIO.Properties.Settings.Default.RBDBSqlExpressPassword));
+                sqlConnectionStringBuilder.Password = Encryption.ToInsecureString(Encryption.DecryptString(SOLVOVIO.Properties.Settings.Default.RBDBSqlExpressPassword));
             }
             else
             {

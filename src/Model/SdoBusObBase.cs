@@ -3,18 +3,6 @@ using System.Linq;
 
 namespace SOLVOVIO.Model
 {
-    public interface ISdoBusObWrapper
-    {
-        string RecordKeyValue { get; }
-
-        bool Update();
-
-        bool Create();
-
-        bool Load(SdoBusObBase busObWrapper);
-
-        bool Read(string RecordKeyValue);
-    }
     /// <summary>
     /// The top level Sage Business Object
     /// </summary>

@@ -1,0 +1,26 @@
+using SOLVOVIO.Model;
+using Xunit;
+
+namespace SOLVOVIO.Tests
+{
+    public class EncryptionTests
+    {
+        [Fact]
+        public void WhatEncryptStringStoredDecryptStringGivesBack()
+        {
+            string stored = Encryption.EncryptString(Encryption.ToSecureString("s3cret pass"));
+
+            Assert.NotEqual("s3cret pass", stored);
+            Assert.Equal("s3cret pass", Encryption.ToInsecureString(Encryption.DecryptString(stored)));
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("not base64 at all")]
+        [InlineData("AAAAAAAAAAAAAAAAAAAAAA==")]
+        public void TextThatWasNotStoredGivesAnEmptyPassword(string stored)
+        {
+            Assert.Equal(string.Empty, Encryption.ToInsecureString(Encryption.DecryptString(stored)));
+        }
+    }
+}
