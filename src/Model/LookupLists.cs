@@ -87,3 +87,12 @@ namespace SOLVOVIO.Model
         public byte[] Timestamp { get; set; }
     }
 }
+
+namespace SOLVOVIO.Model
+{
+    public class PriceUpdateMetadata
+    {
+        [Timestamp]
+        public byte[] Timestamp { get; set; }
+    }
+}

@@ -50,6 +50,36 @@ namespace SOLVOVIO.Model
         public string HeldReasonTo { get; set; }
         public string InvoiceStatusFrom { get; set; }
         public string InvoiceStatusTo { get; set; }
+        public string CONTACT_NAMEFrom { get; set; }
+        public string CONTACT_NAMETo { get; set; }
+        public string DEL_NAMEFrom { get; set; }
+        public string DEL_NAMETo { get; set; }
+        public string PO_REQUIREDFrom { get; set; }
+        public string PO_REQUIREDTo { get; set; }
+        public string PO_START_DATEFrom { get; set; }
+        public string PO_START_DATETo { get; set; }
+        public string PO_END_DATEFrom { get; set; }
+        public string PO_END_DATETo { get; set; }
+        public string PO_NOFrom { get; set; }
+        public string PO_NOTo { get; set; }
+        public string PO_RECEIVED_DATEFrom { get; set; }
+        public string PO_RECEIVED_DATETo { get; set; }
+        public string USERFrom { get; set; }
+        public string USERTo { get; set; }
+        public string DETAILSFrom { get; set; }
+        public string DETAILSTo { get; set; }
+        public string CUSTOMER_ACCOUNTFrom { get; set; }
+        public string CUSTOMER_ACCOUNTTo { get; set; }
+        public string TEMPLATE_NUMBERFrom { get; set; }
+        public string TEMPLATE_NUMBERTo { get; set; }
+        public string DATE_CHANGE_MADEFrom { get; set; }
+        public string DATE_CHANGE_MADETo { get; set; }
+        public string LicencePORefFrom { get; set; }
+        public string LicencePORefTo { get; set; }
+        public string LicencePODateFrom { get; set; }
+        public string LicencePODateTo { get; set; }
+        public string From { get; set; }
+        public string To { get; set; }
     
         /// <summary>
         /// Navigation back to the owning report; virtual so Entity Framework can load it lazily.
