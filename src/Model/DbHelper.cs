@@ -1,7 +1,7 @@
 using System;
 using System.Data.Entity.Core.Objects;
 using System.Data.Entity.Infrastructure;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.EntityClient;
 using System.Data.SqlClient;
 using System.Data.SqlServerCe;
 using System.Diagnostics;

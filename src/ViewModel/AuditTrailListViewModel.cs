@@ -642,9 +642,7 @@ namespace SOLVOVIO.ViewModel
         {
             try
             {
-                // Items in the view are AuditTrailViewModel objects, so this cast gives null and
-                // the null access lands in the catch below.
-                TemplateAuditTrail tat = this._AuditTrailsView.CurrentItem as TemplateAuditTrail;
+                TemplateAuditTrail tat = ((AuditTrailViewModel)this._AuditTrailsView.CurrentItem).templateAuditTrail;
                 this._contexttemplate = DbHelper.GetDb();
 
                 TemplateMst template = _contexttemplate.TemplateMsts.Find(tat.TEMPLATE_NUMBER);

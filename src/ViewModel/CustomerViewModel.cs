@@ -105,7 +105,7 @@ namespace SOLVOVIO.ViewModel
                     {
                         // Price codes are loaded once and cached. The first row whose Account_REF
                         // matches wins. Any failure leaves the percentage unset.
-                        _contextCustomerPrice.CustomerPriceUpdateTypes.Load<CustomerPriceUpdateType>(); //get what is in the database
+                        _contextCustomerPrice.CustomerPriceUpdateTypes.Load(); //get what is in the database
                         _CustomerPriceUpdates = _contextCustomerPrice.CustomerPriceUpdateTypes.Local; //fills customer_price_updates with the local c
                     }
                     foreach (var custPriceUpd in _CustomerPriceUpdates)
@@ -487,7 +487,7 @@ namespace SOLVOVIO.ViewModel
                 _context = DbHelper.GetDb(); //this for better memory efficiency
                 if (_CustomerPriceUpdates == null)
                 {
-                    _context.CustomerPriceUpdateTypes.Load<CustomerPriceUpdateType>();//get what is in the database
+                    _context.CustomerPriceUpdateTypes.Load();//get what is in the database
                     _CustomerPriceUpdates = _context.CustomerPriceUpdateTypes.Local; //fills customer_price_updates with the local cached value
                 }
                 return _CustomerPriceUpdates;
@@ -502,7 +502,7 @@ namespace SOLVOVIO.ViewModel
                 _context = DbHelper.GetDb(); //this for better memory efficiency
                 if (_PriceUpdatePercentages == null)
                 {
-                    _context.PriceUpdatePercentages.Load<PriceUpdatePercentage>();//get what is in the database
+                    _context.PriceUpdatePercentages.Load();//get what is in the database
                     _PriceUpdatePercentages = _context.PriceUpdatePercentages.Local; //fills price_update_percentages with the local cached value
                 }
                 return _PriceUpdatePercentages;

@@ -59,7 +59,7 @@ namespace SOLVOVIO.ViewModel {
         public ObservableCollection<HeldTxt> HeldReasonsView {
             get {
                 if (_heldTxts == null) {
-                    if (DbHelper.CheckDbConnection(showErrorMessage: true)) {
+                    if (DbHelper.CheckDbConnection(silent: false)) {
                         try {
                             // This getter uses its own context rather than _context, so entities
                             // here are tracked separately from those the commands add, remove and
@@ -91,7 +91,7 @@ namespace SOLVOVIO.ViewModel {
                 // This tests _heldTxts, which only the HeldReasonsView getter sets; until then
                 // every read reloads from the database.
                 if (_heldTxts == null) {
-                    if (DbHelper.CheckDbConnection(showErrorMessage: true)) {
+                    if (DbHelper.CheckDbConnection(silent: false)) {
                         try {
                             _context.HeldTxts.Load();
                         } catch {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
-using System.Data.Objects.SqlClient;
 using System.Linq;
 using System.Linq.Dynamic.Core;
 using System.Windows.Input;
@@ -68,7 +67,7 @@ namespace SOLVOVIO.ViewModel
 
                             // Invoice i is the first invoice date moved forward i frequency
                             // intervals; a template with no first invoice date throws here.
-                            futureInvoice.InvoiceDate = t.FirstInvoiceDate.Value.AddInterval(t.Frequency, i);
+                            futureInvoice.InvoiceDate = FrequencyInterval.AddInterval(t.FirstInvoiceDate.Value, t.Frequency, i);
                             // Date bounds are checked on the projected date before any posted
                             // record is looked up, so out-of-range invoices cost no database work.
                             if (!Criteria["INVOICE_DATE_T"].Empty &&

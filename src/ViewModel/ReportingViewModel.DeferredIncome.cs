@@ -23,7 +23,7 @@ internal partial class ReportingViewModel
     /// The other set of fields stays zero on the same row. The last two steps recompute CF so that
     /// BF plus columns 1 to 24 plus CF equals the line total.
     /// </summary>
-    private void GetDeferredIncome(ref List<SOLVOVIO.Model.DeferredIncomeReport> reportList)
+    private void GetDeferredIncome(ref List<DeferredIncomeReport> reportList)
     {
             double cvalue = 0;
             int firstMonth = 0;
@@ -134,7 +134,7 @@ internal partial class ReportingViewModel
                             // received a non-zero amount yet.
                             dMonthFlag = false;
                             firstMonth = -1;
-                            SOLVOVIO.Model.DeferredIncomeReport newIReport = new DeferredIncomeReport();
+                            DeferredIncomeReport newIReport = new DeferredIncomeReport();
                             newIReport.AccountID = iMst.AccountID;
                             // Convert.ToString formats with the current culture, and cutting the
                             // text to ten characters drops a trailing time. InvoiceDate,

@@ -763,8 +763,8 @@ namespace SOLVOVIO.ViewModel
 				Criteria[name + "_F"] = new ReportCriteria
 				{
 					Condition = FieldTypeLookup(field) == typeof (bool) ?
-					ReportCondition.IsEqualTo :
-					ReportCondition.IsGreaterThanOrEqualTo,
+					ReportCondition.Equal :
+					ReportCondition.GreaterOrEqual,
 					Empty = true,
 					Field = field,
 					Join = ReportJoin.And,
@@ -774,8 +774,8 @@ namespace SOLVOVIO.ViewModel
 				Criteria[name + "_T"] = new ReportCriteria
 				{
 					Condition = FieldTypeLookup(field) == typeof(bool) ? 
-					ReportCondition.IsEqualTo :
-					ReportCondition.IsLessThanOrEqualTo,
+					ReportCondition.Equal :
+					ReportCondition.LessOrEqual,
 					Empty = true,
 					Field = field,
 					Join = ReportJoin.And,
@@ -815,7 +815,6 @@ namespace SOLVOVIO.ViewModel
 
 		#region utility
 
-		static readonly Random Rand = new Random();
 		static int GetRandomId()
 		{
 			// Returns a value from 1073741823 up to Int32.MaxValue - 1, since the upper bound of

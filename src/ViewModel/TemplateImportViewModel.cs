@@ -52,7 +52,6 @@ namespace SOLVOVIO.ViewModel
         TemplateImport _oldValues;
         RelayCommand _BtnSaveCommand, _BtnCloseCommand, _BtnValidateCommand;
         RelayCommand _BtnImportCommand;
-        RelayCommand _BtnImportInvOrCdtCommand;
         private RelayCommand _BtnBrowseCommand;
 
         private RelayCommand _BtnSetNextInvoice;

@@ -83,7 +83,7 @@ namespace SOLVOVIO.ViewModel
             {
                 this._ImportList = new List<ImportedTemplate>();
 
-                IProgressReporter progressView = this.ViewController.StartProgressReport("Inv/Cdt Import", "Importing");
+                IProgressReporter progressView = ViewController.StartProgressReport("Inv/Cdt Import", "Importing");
                 string line;
                 // The first pass only counts lines so the progress bar has a maximum. The file is
                 // then reopened for the real pass.

@@ -83,6 +83,7 @@ namespace SOLVOVIO.ViewModel
 
         private void DatesCmdExecuted()
         {
+            TemplatesView.Filter = new Predicate<object>(FilterDatesTemplate);
         }
 
         private bool FilterDatesTemplate(object record)

@@ -317,7 +317,7 @@ namespace SOLVOVIO.ViewModel
             // Goes through the property setter so the invoice dates are worked out once from the
             // default frequency.
             Frequency = Properties.Settings.Default.DefaultFrequency; 
-            _templateMst.PAYMENT_TYPE = (short)PrePaymentType.NotApplicable;
+            _templateMst.PAYMENT_TYPE = (short)PrePaymentType.PaymentOnInvoice;
             CreateTemplateRowViews();
             IsNew = true;
         }
