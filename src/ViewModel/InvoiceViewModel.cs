@@ -37,7 +37,7 @@ namespace SOLVOVIO.ViewModel
         #region Constructors
 
         // Existing invoice, shown in a list without a database
-        private InvoiceViewModel(PostedInvoiceMst invoiceMst)
+        protected InvoiceViewModel(PostedInvoiceMst invoiceMst)
         {
             _invoiceMst = invoiceMst;
         }
