@@ -166,7 +166,7 @@ namespace SOLVOVIO.ViewModel
     }
     #endregion
 
-    public class ReportParamConverter
+    public class ReportParamConverter : System.Windows.Data.IValueConverter
     {
         /// <summary>
         /// Builds a ReportCriteria from a "field;condition;join" string and the value to filter on.
@@ -216,7 +216,7 @@ namespace SOLVOVIO.ViewModel
         /// are ignored. Gives UnsetValue for a non-criteria value or an empty criterion, so a bound
         /// control keeps its default instead of showing a stale value.
         /// </summary>
-        public static object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             var report = value as ReportCriteria;
             if (report == null) return System.Windows.DependencyProperty.UnsetValue;
@@ -225,6 +225,15 @@ namespace SOLVOVIO.ViewModel
                 return System.Windows.DependencyProperty.UnsetValue;
             else
                 return report.Value;
+        }
+
+        /// <summary>
+        /// Turns the value a control gives back into a criterion for the field, condition and
+        /// join named by the parameter.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return ConvertStringParamToReportCriteria(parameter, value);
         }
     }
 }

@@ -1,0 +1,23 @@
+using System.ComponentModel;
+using System.Windows;
+using SOLVOVIO.ViewModel;
+
+namespace SOLVOVIO.View
+{
+    /// <summary>
+    /// Interaction logic for ClearAuditTrailView.xaml
+    /// </summary>
+    public partial class ClearAuditTrailView : Window
+    {
+        public ClearAuditTrailView()
+        {
+            InitializeComponent();
+        }
+
+        private void WindowLoaded(object sender, RoutedEventArgs e)
+        {
+            // Close the window when the view model asks to.
+            ((WorkspaceViewModel)DataContext).RequestClose += (s, e2) => Close();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.ComponentModel;
+using System.Windows;
+using SOLVOVIO.ViewModel;
+
+namespace SOLVOVIO.View
+{
+    /// <summary>
+    /// Interaction logic for PriceUpdateCriteriaView.xaml
+    /// </summary>
+    public partial class PriceUpdateCriteriaView : Window
+    {
+        public PriceUpdateCriteriaView()
+        {
+            InitializeComponent();
+        }
+
+        private void WindowLoaded(object sender, RoutedEventArgs e)
+        {
+            // Close the window when the view model asks to.
+            ((WorkspaceViewModel)DataContext).RequestClose += (s, e2) => Close();
+        }
+
+        private void WindowClosing(object sender, CancelEventArgs e)
+        {
+            ((PriceUpdateCriteriaViewModel)DataContext).Close();
+        }
+    }
+}
