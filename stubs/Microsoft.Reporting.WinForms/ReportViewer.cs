@@ -1,0 +1,72 @@
+// Stand-in for the report renderer's WinForms viewer: it holds the report name and the data
+// handed to it, and renders nothing. The renderer is not rebuilt here.
+using System.Collections.ObjectModel;
+using System.Windows.Forms;
+
+namespace Microsoft.Reporting.WinForms
+{
+    public class ReportViewer : Control
+    {
+        public ReportViewer()
+        {
+            LocalReport = new LocalReport();
+        }
+
+        public LocalReport LocalReport { get; private set; }
+
+        public void RefreshReport()
+        {
+            LocalReport.OnRefresh();
+        }
+    }
+
+    public class LocalReport
+    {
+        public LocalReport()
+        {
+            DataSources = new ReportDataSourceCollection();
+        }
+
+        public string ReportEmbeddedResource { get; set; }
+
+        public ReportDataSourceCollection DataSources { get; private set; }
+
+        /// <summary>
+        /// Raised for each sub-report, to be given its data.
+        /// </summary>
+        public event SubreportProcessingEventHandler SubreportProcessing;
+
+        internal void OnRefresh()
+        {
+            SubreportProcessing?.Invoke(this, new SubreportProcessingEventArgs());
+        }
+    }
+
+    public class ReportDataSource
+    {
+        public ReportDataSource(string name, object value)
+        {
+            Name = name;
+            Value = value;
+        }
+
+        public string Name { get; set; }
+        public object Value { get; set; }
+    }
+
+    public class ReportDataSourceCollection : Collection<ReportDataSource>
+    {
+    }
+
+    public delegate void SubreportProcessingEventHandler(object sender, SubreportProcessingEventArgs e);
+
+    public class SubreportProcessingEventArgs
+    {
+        public SubreportProcessingEventArgs()
+        {
+            DataSources = new ReportDataSourceCollection();
+        }
+
+        public ReportDataSourceCollection DataSources { get; private set; }
+    }
+}
