@@ -6,6 +6,7 @@ using NLog;
 using SOLVOVIO.Properties;
 using Xceed.Wpf.Toolkit;
 using System.Data.Entity;
+using System.Data.Entity.Core;
 using System.Data.Entity.Core.Objects;
 using System.Data.Entity.Infrastructure;
 using System.Diagnostics;
