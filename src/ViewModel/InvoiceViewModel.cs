@@ -26,7 +26,9 @@ namespace SOLVOVIO.ViewModel
         private PostedInvoiceMst _invoiceMst;
         private TemplateMst _templateMst;
         private readonly ObservableCollection<InvoiceItemDetailViewModel> _invoiceRows = new ObservableCollection<InvoiceItemDetailViewModel>();
-        private ListCollectionView _invoiceRowsView;
+        // Held by its interface from WindowsBase, so the class loads where only that part of WPF
+        // is present.
+        private ICollectionView _invoiceRowsView;
         private readonly Dictionary<string, TaxAnalysis> _taxAnalyses = new Dictionary<string, TaxAnalysis>(5);
         private object _currentGridItem;
         private bool _templateHasOtherHeldInvoice;
@@ -252,7 +254,7 @@ namespace SOLVOVIO.ViewModel
                     _invoiceRowsView = new ListCollectionView(_invoiceRows);
                     _invoiceRowsView.SortDescriptions.Add(new SortDescription("InvoiceDtl.ITEM_NUMBER", ListSortDirection.Ascending));
                 }
-                return _invoiceRowsView;
+                return (ListCollectionView)_invoiceRowsView;
             }
         }
 
