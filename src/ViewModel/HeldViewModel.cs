@@ -256,6 +256,7 @@ namespace SOLVOVIO.ViewModel
                             var invoiceMst = context.PostedInvoiceMsts.Find(_invoices[i].InvoiceMst.Post_Number);
                             invoiceMst.Held = true;
                             invoiceMst.HELD_REASON = _invoices[i].HeldReason;
+                            invoiceMst.HELD_TXT = _invoices[i].InvoiceMst.HELD_TXT;
                             progress.Progress++;
                         }
                         context.SaveChanges();

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text;
 using SOLVOVIO.Model;
 using Xunit;
@@ -34,6 +35,16 @@ namespace SOLVOVIO.Tests
             Assert.Equal("26.1", company.Version);
             Assert.Equal(acme + "\\ACCDATA", company.Path);
             Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void EveryCustomerSearchFieldNamesACustomerProperty()
+        {
+            var fields = typeof(SOLVOVIO.Properties.Resources).GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+                .Where(p => p.Name.StartsWith("Customer_Search_Field_") && p.Name != "Customer_Search_Field_None").ToList();
+
+            Assert.Equal(17, fields.Count);
+            Assert.All(fields, p => Assert.NotNull(typeof(SdoSalesRecord).GetProperty((string)p.GetValue(null, null))));
         }
 
         [Fact]
