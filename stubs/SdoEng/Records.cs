@@ -1,123 +1,40 @@
 // Stand-in for the accounts engine's record objects: declarations only, with the members the
-// program calls.
+// program calls. The shared shapes below are the stand-in's own grouping of those members.
 namespace SdoEng
 {
-    public interface SalesRecord
+    public interface Recordset
     {
         Fields Fields { get; }
         int RecordNumber();
         bool MoveFirst();
         bool MoveNext();
+    }
+
+    public interface EditableRecordset : Recordset
+    {
         bool Edit();
         bool Update();
         bool Find(bool Partial);
         bool AddNew();
     }
 
-    public interface StockRecord
+    public interface LookupRecordset : Recordset
     {
-        Fields Fields { get; }
-        int RecordNumber();
-        bool MoveFirst();
-        bool MoveNext();
-        bool Edit();
-        bool Update();
-        bool Find(bool Partial);
-        bool AddNew();
-    }
-
-    public interface PriceListRecord
-    {
-        Fields Fields { get; }
-        int RecordNumber();
-        bool MoveFirst();
-        bool MoveNext();
-        bool Edit();
-        bool Update();
-        bool Find(bool Partial);
-        bool AddNew();
-    }
-
-    public interface NominalRecord
-    {
-        Fields Fields { get; }
-        int RecordNumber();
-        bool MoveFirst();
-        bool MoveNext();
-        bool Edit();
-        bool Update();
-        bool Find(bool Partial);
-        bool AddNew();
-    }
-
-    public interface BankRecord
-    {
-        Fields Fields { get; }
-        int RecordNumber();
-        bool MoveFirst();
-        bool MoveNext();
-        bool Edit();
-        bool Update();
-        bool Find(bool Partial);
-        bool AddNew();
-    }
-
-    public interface SalesDeliveryRecord
-    {
-        Fields Fields { get; }
-        int RecordNumber();
-        bool MoveFirst();
-        bool MoveNext();
-        bool Edit();
-        bool Update();
-        bool Find(bool Partial);
-        bool AddNew();
-    }
-
-    public interface AccountStatusData
-    {
-        Fields Fields { get; }
-        int RecordNumber();
-        bool MoveFirst();
-        bool MoveNext();
         void Close();
     }
 
-    public interface CourierWWWData
-    {
-        Fields Fields { get; }
-        int RecordNumber();
-        bool MoveFirst();
-        bool MoveNext();
-        void Close();
-    }
+    public interface SalesRecord : EditableRecordset { }
+    public interface StockRecord : EditableRecordset { }
+    public interface PriceListRecord : EditableRecordset { }
+    public interface NominalRecord : EditableRecordset { }
+    public interface BankRecord : EditableRecordset { }
+    public interface SalesDeliveryRecord : EditableRecordset { }
 
-    public interface CurrencyData
-    {
-        Fields Fields { get; }
-        int RecordNumber();
-        bool MoveFirst();
-        bool MoveNext();
-        void Close();
-    }
-
-    public interface CountryCodeData
-    {
-        Fields Fields { get; }
-        int RecordNumber();
-        bool MoveFirst();
-        bool MoveNext();
-        void Close();
-    }
-
-    public interface DepartmentData
-    {
-        Fields Fields { get; }
-        int RecordNumber();
-        bool MoveFirst();
-        bool MoveNext();
-        void Close();
-    }
+    public interface AccountStatusData : LookupRecordset { }
+    public interface CourierWWWData : LookupRecordset { }
+    public interface CurrencyData : LookupRecordset { }
+    public interface CountryCodeData : LookupRecordset { }
+    public interface DepartmentData : LookupRecordset { }
 
     public interface SetupData
     {
