@@ -10,9 +10,12 @@ namespace SOLVOVIO.View
     /// </summary>
     public partial class ProgressView : Window, IProgressReporter
     {
+        private bool _closed;
+
         public ProgressView()
         {
             InitializeComponent();
+            Closed += (sender, e) => _closed = true;
         }
 
         public string ProgressText
@@ -45,9 +48,13 @@ namespace SOLVOVIO.View
             }
         }
 
+        /// <summary>
+        /// Callers may close the window themselves before it is disposed.
+        /// </summary>
         public void Dispose()
         {
-            Close();
+            if (!_closed)
+                Close();
         }
 
         private void Repaint()

@@ -44,6 +44,8 @@ namespace SOLVOVIO.ViewModel
             _creditNoteMst = NewCreditNoteHeader(_invoiceMst);
             _creditNoteMst.OriginalPostingNo = _invoiceMst.Post_Number;
             _creditNoteMst.CreditFromInv = true;
+            // Tracked from the start, so that a line can be edited before the credit note is saved.
+            _context.PostedInvoiceMsts.Add(_creditNoteMst);
             InvCreditedInFull = creditInFull;
             DateTime creditDate = _creditNoteMst.INVOICE_DATE.Value;
             foreach (PostedInvoiceDtl invoiceDtl in _invoiceMst.PostedInvoiceDtls.OrderBy(pid => pid.ITEM_NUMBER))
@@ -61,6 +63,7 @@ namespace SOLVOVIO.ViewModel
             MakeCreditNote(_creditNoteMst);
             _creditNoteMst.CreditNoteStartDate = templateMst.TERMINATION_DATE;
             _creditNoteMst.CreditNoteEndDate = templateMst.NextInvoiceDate;
+            _context.PostedInvoiceMsts.Add(_creditNoteMst);
             foreach (TemplateDtl templateDtl in templateMst.TemplateDtls.OrderBy(td => td.ITEM_NUMBER))
                 AddRow(new CreditNoteItemDetailViewModel(new InvoiceItemDetailViewModel(templateDtl, creditDate, templateMst).InvoiceDtl));
             _creditRows.CollectionChanged += CreditRowsOnCollectionChanged;
@@ -129,8 +132,6 @@ namespace SOLVOVIO.ViewModel
         /// credited in full, so that generating invoices makes it again.
         /// </summary>
         public bool InvCreditedInFull { get; set; }
-
-        public bool Saved { get; private set; }
 
         public double ItemsNet { get { return _creditNoteMst.ITEMS_NET.GetValueOrDefault(); } }
         public double ItemsTax { get { return _creditNoteMst.ITEMS_TAX.GetValueOrDefault(); } }
@@ -233,7 +234,7 @@ namespace SOLVOVIO.ViewModel
                 }
             if (e.Action == NotifyCollectionChangedAction.Remove)
                 foreach (CreditNoteItemDetailViewModel row in e.OldItems)
-                    _creditNoteMst.PostedInvoiceDtls.Remove(row.InvoiceDtl);
+                    _context.PostedInvoiceDtls.Remove(row.InvoiceDtl);
             CalcTotals();
         }
 
@@ -266,7 +267,7 @@ namespace SOLVOVIO.ViewModel
 
         public ICommand SaveCmd
         {
-            get { return _saveCmd ?? (_saveCmd = new RelayCommand(param => Save(), param => !Saved && _creditRows.Any())); }
+            get { return _saveCmd ?? (_saveCmd = new RelayCommand(param => Save(), param => _creditRows.Any())); }
         }
 
         public ICommand PostCmd
@@ -284,8 +285,6 @@ namespace SOLVOVIO.ViewModel
             {
                 CreditNoteDtls.CommitEdit();
                 CalcTotals();
-                if (!Saved)
-                    _context.PostedInvoiceMsts.Add(_creditNoteMst);
                 if (InvCreditedInFull && _invoiceMst != null && !_invoiceMst.InvCreditedInFull)
                 {
                     _invoiceMst.InvCreditedInFull = true;
@@ -294,14 +293,14 @@ namespace SOLVOVIO.ViewModel
                         templateMst.NoOfInvPosted = templateMst.NoOfInvPosted - 1;
                 }
                 _context.SaveChanges();
-                Saved = true;
+                return true;
             }
             catch (Exception ex)
             {
                 Logger.ErrorException("Error saving credit note", ex);
                 MessageBox.Show("The credit note could not be saved.\r\n" + ex.Message, "Credit Note", MessageBoxButton.OK, MessageBoxImage.Error);
+                return false;
             }
-            return Saved;
         }
 
         private void PostCmdExecuted()
@@ -408,7 +407,7 @@ namespace SOLVOVIO.ViewModel
         /// </summary>
         public bool Close()
         {
-            if (Saved || !_creditRows.Any())
+            if (!_context.ChangeTracker.HasChanges())
                 return false;
             switch (MessageBox.Show("Do you want to save the credit note?", "Credit Note", MessageBoxButton.YesNoCancel))
             {

@@ -585,7 +585,7 @@ namespace SOLVOVIO.ViewModel
             post.ANALYSIS_2 = invoice.Analysis_2;
             post.ANALYSIS_3 = invoice.Analysis_3;
             post.CONSIGNMENT_REF = invoice.CONSIGNMENT;
-            post.COURIER = invoice.COURIER_NUMBER ?? 0;
+            post.COURIER = (short)(invoice.COURIER_NUMBER ?? 0);
             post.COURIER_NAME = invoice.COURIER_NAME;
             post.CURRENCY = (sbyte)(invoice.CURRENCY ?? 0);
             post.ITEMS_NET = invoice.ITEMS_NET;
