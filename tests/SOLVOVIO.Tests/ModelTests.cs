@@ -18,15 +18,7 @@ namespace SOLVOVIO.Tests
     {
         static EntityConnection SqlExpressConnection()
         {
-            var builder = new EntityConnectionStringBuilder
-            {
-                Provider = "System.Data.SqlClient",
-                ProviderConnectionString = "Data Source=localhost;Initial Catalog=RepeatBillingDB;Integrated Security=True",
-                Metadata = @"res://*/Model.DBModel.csdl|res://*/SOLVOVIO.Model.DBModelRepeatBillingSQLExpress.ssdl|res://*/Model.DBModel.msl"
-            };
-            // res://* reads the assemblies that are loaded: the program, whose resources hold the model.
-            typeof(RepeatBillingDB).Assembly.GetManifestResourceNames();
-            return new EntityConnection(builder.ToString());
+            return new EntityConnection(DbHelper.GetSqlExpressConnectionString());
         }
 
         static string Sql(string entitySql)
