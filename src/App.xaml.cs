@@ -1,4 +1,5 @@
 using System.Windows;
+using SOLVOVIO.Model;
 using SOLVOVIO.View;
 using SOLVOVIO.ViewModel;
 
@@ -23,6 +24,13 @@ namespace SOLVOVIO
 
             var viewModel = new MainWindowViewModel();
             viewModel.SetDisplayName();
+            // MainWindow's Closed handler runs CloseCommand: dispose of the view model and log off
+            // the accounts engine, so that the next start does not find the login in use.
+            viewModel.RequestClose += (s, a) =>
+            {
+                viewModel.Dispose();
+                if (Sdo.Connected) Sdo.Instance.Dispose();
+            };
             var window = new MainWindow { DataContext = viewModel };
             MainWindow = window;
             ShutdownMode = ShutdownMode.OnMainWindowClose;

@@ -38,8 +38,10 @@ namespace SOLVOVIO.View
 			// ensure an enum string was returned
 			if (enumString == null) return DependencyProperty.UnsetValue;
 
-			// The incoming value is not read; the result is always the member named by the
-			// parameter.
+			// Only a check picks the member named by the parameter; a radio button unchecked by
+			// its group's new choice leaves the value to that choice.
+			if (!true.Equals(value)) return Binding.DoNothing;
+
 			return Enum.Parse(targetType, enumString);
 		}
 

@@ -227,14 +227,18 @@ namespace SOLVOVIO.ViewModel
                         _companyInfoView.CurrentChanged += CompanyInfoViewOnCurrentChanged;
 
                         // The saved company is preselected by an exact path match. When nothing
-                        // matches, the view's default current item applies and the handler may
-                        // update the saved company settings from it.
+                        // matches, the view's default current item applies and the handler is run
+                        // once to store the saved company settings from it.
+                        bool matched = false;
                         foreach (CompanyFileInfo cfi in _companyInfoView)
                         {
                             if (cfi.Path != Properties.Settings.Default.SageCompanyPath) continue;
                             _companyInfoView.MoveCurrentTo(cfi);
+                            matched = true;
                             break;
                         }
+                        if (!matched && _companyInfoView.CurrentItem != null)
+                            CompanyInfoViewOnCurrentChanged(_companyInfoView, EventArgs.Empty);
                     }
                 }
                 return _companyInfoView;

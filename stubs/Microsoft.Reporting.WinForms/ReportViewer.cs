@@ -14,9 +14,11 @@ namespace Microsoft.Reporting.WinForms
 
         public LocalReport LocalReport { get; private set; }
 
+        /// <summary>
+        /// Renders nothing, so it raises nothing either.
+        /// </summary>
         public void RefreshReport()
         {
-            LocalReport.OnRefresh();
         }
     }
 
@@ -32,13 +34,12 @@ namespace Microsoft.Reporting.WinForms
         public ReportDataSourceCollection DataSources { get; private set; }
 
         /// <summary>
-        /// Raised for each sub-report, to be given its data.
+        /// Raised by a renderer for each sub-report, to be given its data; this one renders none.
         /// </summary>
-        public event SubreportProcessingEventHandler SubreportProcessing;
-
-        internal void OnRefresh()
+        public event SubreportProcessingEventHandler SubreportProcessing
         {
-            SubreportProcessing?.Invoke(this, new SubreportProcessingEventArgs());
+            add { }
+            remove { }
         }
     }
 
