@@ -211,8 +211,9 @@ namespace SOLVOVIO.Model
 
         public override void Refresh()
         {
+            // The blank record that Save and Discard leave behind has nothing to read.
             var wrapper = GetSdoObject() as SdoSalesRecordWrapper;
-            System.Diagnostics.Debug.Assert(wrapper != null, "record == null");
+            if (wrapper == null) return;
 
             ReadFromSdo(wrapper.Record);
 

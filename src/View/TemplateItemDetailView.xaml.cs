@@ -1,5 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
 using SOLVOVIO.ViewModel;
 
 namespace SOLVOVIO.View
@@ -29,6 +31,19 @@ namespace SOLVOVIO.View
         private void CancelClick(object sender, RoutedEventArgs e)
         {
             Close();
+        }
+
+        /// <summary>
+        /// Tells the view model which description box has the focus and where its caret is, so that
+        /// the auto-text goes there.
+        /// </summary>
+        private void DescBoxCaret(object sender, RoutedEventArgs e)
+        {
+            var box = (TextBox)sender;
+            if (!box.IsKeyboardFocusWithin) return;
+            var vm = (TemplateItemDetailViewModel)DataContext;
+            vm.DescFocus = BindingOperations.GetBinding(box, TextBox.TextProperty).Path.Path;
+            vm.DescPos = box.CaretIndex;
         }
 
         private void WindowClosing(object sender, CancelEventArgs e)

@@ -645,16 +645,15 @@ namespace SOLVOVIO.ViewModel
 
         private void CmdHeldChangedExecuted(object obj)
         {
-            // This command uses the termination prompt but toggles Completed, not Held.
-            if (MessageBox.Show("Confirm you wish to change termination status?", "Termination", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.No)
+            if (MessageBox.Show("Confirm you wish to change held status?", "Held", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
             {
-                if (_templateMst.Completed == true)
+                if (_templateMst.Held == true)
                 {
-                    _templateMst.Completed = false;
+                    _templateMst.Held = false;
                 }
                 else
                 {
-                    _templateMst.Completed = true;
+                    _templateMst.Held = true;
                 }
             }
 

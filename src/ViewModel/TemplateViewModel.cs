@@ -2937,6 +2937,10 @@ namespace SOLVOVIO.ViewModel
         #region DeleteTemplate
         public bool DeleteTemplate()
         {
+                // The template's invoices go with it, posted, pending and held alike, as the
+                // delete's confirmation says; their lines cascade in the store.
+                int tempNumber = TemplateMst.TempNumber;
+                _context.PostedInvoiceMsts.RemoveRange(_context.PostedInvoiceMsts.Where(pim => pim.TempNumber == tempNumber));
                 _context.TemplateMsts.Remove(TemplateMst);
                 _context.SaveChanges();
                 return true;
