@@ -197,7 +197,8 @@ namespace SOLVOVIO.ViewModel
             CreditNoteDtls.SortDescriptions.Clear();
             CreditNoteDtls.SortDescriptions.Add(new SortDescription(path, direction));
             short seq = 1;
-            foreach (CreditNoteItemDetailViewModel cnvm in CreditNoteDtls)
+            // The view also yields the grid's new-row placeholder, which is skipped.
+            foreach (var cnvm in CreditNoteDtls.OfType<CreditNoteItemDetailViewModel>())
                 cnvm.InvoiceDtl.ITEM_NUMBER = seq++;
             CreditNoteDtls.SortDescriptions.Clear();
             CreditNoteDtls.SortDescriptions.Add(new SortDescription("InvoiceDtl.ITEM_NUMBER", ListSortDirection.Ascending));

@@ -234,8 +234,8 @@ namespace SOLVOVIO.ViewModel
         /// <summary>
         /// Writes the hold flag and reason for every invoice in the list, in batches of 100, each
         /// with a fresh context that is saved and disposed before the next batch. For example, 250
-        /// invoices give three saves of 100, 100 and 50. HELD_TXT is not copied here; it is set on
-        /// the tracked InvoiceMst, not on the row loaded from the batch context.
+        /// invoices give three saves of 100, 100 and 50. The held text is copied from the tracked
+        /// InvoiceMst, where HoldView sets it, to the row loaded from the batch context.
         /// </summary>
         public void Save()
         {

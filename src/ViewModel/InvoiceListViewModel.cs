@@ -1280,7 +1280,7 @@ namespace SOLVOVIO.ViewModel
                         if (templateModified)
                         {
                             var tvm = new TemplateViewModel(templateMst, "From Invoice - update dates");
-                            if (tvm.Modified)
+                            if (tvm.SaveNeeded)
                                 tvm.SaveWithRetry();
                             tvm.Dispose();
                         }
@@ -1744,7 +1744,7 @@ namespace SOLVOVIO.ViewModel
                    continue;
                 }
                 var templateVm = new TemplateViewModel(tempRecord, "Invoice update template");
-                if (templateVm.Modified)
+                if (templateVm.SaveNeeded)
                     templateVm.SaveWithRetry();
                 waitScrean.Progress++;
                 waitScrean.ProgressText = "Updating template " + waitScrean.Progress + " of " + templatesToBeUpdated.Count();

@@ -171,6 +171,21 @@ namespace SOLVOVIO.ViewModel
             }
         }
 
+        /// <summary>
+        /// Sets the code that posting goes by together with its text, as TemplateViewModel.InvoiceType
+        /// does for a template.
+        /// </summary>
+        public InvoiceType InvoiceType
+        {
+            get { return (InvoiceType)(_invoiceMst.INVOICE_TYPE_CODE ?? 0); }
+            set
+            {
+                _invoiceMst.INVOICE_TYPE_CODE = (short)value;
+                _invoiceMst.INVOICE_TYPE = TemplateViewModel.InvoiceTypes[(int)value];
+                OnPropertyChanged("InvoiceType");
+            }
+        }
+
         public int? templateNumber { get { return _invoiceMst.TempNumber; } }
         public string TempName { get { return _invoiceMst.TempName; } }
         public string accountID { get { return _invoiceMst.AccountID; } }
@@ -304,7 +319,8 @@ namespace SOLVOVIO.ViewModel
             InvoiceDtls.SortDescriptions.Clear();
             InvoiceDtls.SortDescriptions.Add(new SortDescription(path, direction));
             short seq = 1;
-            foreach (InvoiceItemDetailViewModel iivm in InvoiceDtls)
+            // The view also yields the grid's new-row placeholder, which is skipped.
+            foreach (var iivm in InvoiceDtls.OfType<InvoiceItemDetailViewModel>())
                 iivm.InvoiceDtl.ITEM_NUMBER = seq++;
             InvoiceDtls.SortDescriptions.Clear();
             InvoiceDtls.SortDescriptions.Add(new SortDescription("InvoiceDtl.ITEM_NUMBER", ListSortDirection.Ascending));
