@@ -268,7 +268,7 @@ namespace SOLVOVIO.ViewModel
 
         public ICommand SaveCmd
         {
-            get { return _saveCmd ?? (_saveCmd = new RelayCommand(param => Save(), param => _creditRows.Any())); }
+            get { return _saveCmd ?? (_saveCmd = new RelayCommand(param => Save(), param => _creditRows.Any() && !_creditNoteMst.POSTED)); }
         }
 
         public ICommand PostCmd
@@ -338,47 +338,19 @@ namespace SOLVOVIO.ViewModel
             {
                 post = Sdo.Instance.GetNewCreditPost();
                 int creditNumber = Sdo.Instance.GetNextInvoiceNumber();
-                post.ACCOUNT_REF = _creditNoteMst.AccountID;
-                post.NAME = _creditNoteMst.NAME;
-                post.ADDRESS_1 = _creditNoteMst.ADDRESS_1;
-                post.ADDRESS_2 = _creditNoteMst.ADDRESS_2;
-                post.ADDRESS_3 = _creditNoteMst.ADDRESS_3;
-                post.ADDRESS_4 = _creditNoteMst.ADDRESS_4;
-                post.ADDRESS_5 = _creditNoteMst.ADDRESS_5;
-                post.INVOICE_NUMBER = creditNumber;
-                post.INVOICE_DATE = report.InvoiceDate;
-                post.ORDER_NUMBER = _creditNoteMst.ORDER_NUMBER;
-                post.CUST_ORDER_NUMBER = _creditNoteMst.CUST_ORDER_NUMBER;
-                post.TAKEN_BY = _creditNoteMst.TAKEN_BY;
-                post.CURRENCY = (sbyte)(_creditNoteMst.CURRENCY ?? 0);
-                post.ITEMS_NET = _creditNoteMst.ITEMS_NET;
-                post.ITEMS_TAX = _creditNoteMst.ITEMS_TAX;
+                // The same header and lines as an invoice posted from the invoice list.
+                InvoiceViewModel.WriteHeader(post, _creditNoteMst, creditNumber, false);
                 foreach (PostedInvoiceDtl invoiceDtl in _creditNoteMst.PostedInvoiceDtls.OrderBy(pid => pid.ITEM_NUMBER))
-                {
-                    var item = post.AddItem();
-                    item.INVOICE_NUMBER = creditNumber;
-                    item.ITEM_NUMBER = invoiceDtl.ITEM_NUMBER;
-                    item.STOCK_CODE = invoiceDtl.STOCK_CODE;
-                    item.DESCRIPTION = invoiceDtl.DESCRIPTION;
-                    item.TEXT = invoiceDtl.TEXT;
-                    item.COMMENT_1 = invoiceDtl.COMMENT_1;
-                    item.COMMENT_2 = invoiceDtl.COMMENT_2;
-                    item.UNIT_OF_SALE = invoiceDtl.UNIT_OF_SALE;
-                    item.QTY_ORDER = invoiceDtl.QUANTITY ?? 0.0;
-                    item.UNIT_PRICE = invoiceDtl.UNIT_PRICE ?? 0.0;
-                    item.NET_AMOUNT = invoiceDtl.NET_AMOUNT ?? 0.0;
-                    item.TAX_RATE = invoiceDtl.TAX_RATE ?? 0.0;
-                    item.TAX_AMOUNT = invoiceDtl.TAX_AMOUNT ?? 0.0;
-                    if (!string.IsNullOrEmpty(invoiceDtl.TAX_CODE))
-                        item.TAX_CODE = Int16.Parse(invoiceDtl.TAX_CODE.Substring(1));
-                    item.NOMINAL_CODE = invoiceDtl.NOMINAL_CODE;
-                    item.DEPT_NUMBER = invoiceDtl.DEPT_NUMBER;
-                }
+                    InvoiceViewModel.WriteItem(post.AddItem(), invoiceDtl, creditNumber);
                 if (post.Update())
                 {
                     _creditNoteMst.POSTED = true;
                     _creditNoteMst.InvoiceNo = creditNumber;
                     _context.SaveChanges();
+                    // The template's last credit note, as the invoice list's posting records it.
+                    if (_creditNoteMst.TempNumber != null)
+                        InvoiceListViewModel.UpdateTemplateTotals(_creditNoteMst.TempNumber.Value);
+                    OnPropertyChanged("CreditNoteMst");
                     report.PostNumber = _creditNoteMst.Post_Number;
                     report.Posted = true;
                     report.StatusText = "Posted";

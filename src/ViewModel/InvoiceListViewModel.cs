@@ -1928,65 +1928,7 @@ namespace SOLVOVIO.ViewModel
                             foreach (var tempNumber in postReports.Select(pr => pr.TempNumber).Distinct())
                             {
 
-                                using (var context = DbHelper.GetDb())
-                                {
-                                    int postCount = context.PostedInvoiceMsts.Count(pim => pim.TempNumber == tempNumber && pim.POSTED && pim.TransactionType != "C" && pim.InvCreditedInFull == false);
-                                    int heldCount = context.PostedInvoiceMsts.Count(pim => pim.TempNumber == tempNumber && pim.Held);
-                                    int RejectCount = context.PostedInvoiceMsts.Count(pim => pim.TempNumber == tempNumber && !pim.POSTED && pim.TransactionType != "C" && pim.InvCreditedInFull == false);
-                                    // The latest invoice date counts only posted invoices that are
-                                    // not credits. Credits are tracked apart, below.
-                                    DateTime? lstInvDate =
-                                        context.PostedInvoiceMsts.Where(
-                                            pim =>
-                                            pim.TempNumber == tempNumber && pim.POSTED && pim.TransactionType != "C").
-                                            Max(pim => pim.INVOICE_DATE);
-                                    // The last invoice number is the highest one among posted
-                                    // invoices carrying the latest posted date. Both values are
-                                    // null when the template has nothing posted.
-                                    int? lstInvNo =
-                                        context.PostedInvoiceMsts.Where(
-                                            pim =>
-                                            pim.TempNumber == tempNumber && pim.POSTED && pim.INVOICE_DATE == lstInvDate).
-                                            Max(pim => pim.InvoiceNo);
-
-                                    DateTime? lstCdtDate =
-                                        context.PostedInvoiceMsts.Where(
-                                            pim => pim.TempNumber == tempNumber && pim.POSTED && pim.TransactionType == "C").
-                                            Max(pim => pim.INVOICE_DATE);
-                                    int? lstCdtNo =
-                                        context.PostedInvoiceMsts.Where(
-                                            pim =>
-                                            pim.TempNumber == tempNumber && pim.POSTED && pim.INVOICE_DATE == lstCdtDate && pim.TransactionType == "C").
-                                            Max(pim => pim.InvoiceNo);
-
-
-                                    TemplateMst tmplate = context.TemplateMsts.Find(tempNumber);
-                                    var templateViewModel = new TemplateViewModel(tmplate, "Invoice Post");
-                                   
-                                    // A template's cycle is complete when its posted, held and
-                                    // rejected invoices, not counting credits or fully credited
-                                    // invoices, add up to NoOfInv. The completed flag and the
-                                    // message are set only on that first change from incomplete.
-                                    if ((postCount + heldCount + RejectCount) == tmplate.NoOfInv)
-                                    {
-                                        if (!tmplate.Completed)
-                                        {
-                                            templateViewModel.SaveInvoiceTotals(true, lstInvNo, postCount, lstInvDate,
-                                                                                lstCdtNo, lstCdtDate, heldCount, RejectCount);
-                                            MessageBox.Show("The Billing Cycle for the Template No. " + tempNumber + " is over and is marked as Completed");
-                                        }
-                                        else
-                                        {
-                                            templateViewModel.SaveInvoiceTotals(tmplate.Completed, lstInvNo, postCount, lstInvDate,
-                                                                                lstCdtNo, lstCdtDate, heldCount, RejectCount);
-                                        }
-                                    }
-                                    else
-                                    {
-                                        templateViewModel.SaveInvoiceTotals(tmplate.Completed, lstInvNo, postCount, lstInvDate,
-                                                                                lstCdtNo, lstCdtDate, heldCount, RejectCount);
-                                    }
-                                }
+                                UpdateTemplateTotals(tempNumber);
                                 progressReporter.ProgressText = "Processed Template " + tempNumber;
                                 progressReporter.Progress++;
                             }
@@ -2038,6 +1980,74 @@ namespace SOLVOVIO.ViewModel
             return (PendinginvoicesView.CurrentItem != null);
         }
         #endregion post
+
+        /// <summary>
+        /// Works out the template's posted, held and pending counts and its last invoice and credit
+        /// note from the stored invoices, and saves them on the template; a template whose invoices
+        /// are all accounted for is marked completed.
+        /// </summary>
+        internal static void UpdateTemplateTotals(int tempNumber)
+        {
+            using (var context = DbHelper.GetDb())
+            {
+                int postCount = context.PostedInvoiceMsts.Count(pim => pim.TempNumber == tempNumber && pim.POSTED && pim.TransactionType != "C" && pim.InvCreditedInFull == false);
+                int heldCount = context.PostedInvoiceMsts.Count(pim => pim.TempNumber == tempNumber && pim.Held);
+                int RejectCount = context.PostedInvoiceMsts.Count(pim => pim.TempNumber == tempNumber && !pim.POSTED && pim.TransactionType != "C" && pim.InvCreditedInFull == false);
+                // The latest invoice date counts only posted invoices that are
+                // not credits. Credits are tracked apart, below.
+                DateTime? lstInvDate =
+                    context.PostedInvoiceMsts.Where(
+                        pim =>
+                        pim.TempNumber == tempNumber && pim.POSTED && pim.TransactionType != "C").
+                        Max(pim => pim.INVOICE_DATE);
+                // The last invoice number is the highest one among posted
+                // invoices carrying the latest posted date. Both values are
+                // null when the template has nothing posted.
+                int? lstInvNo =
+                    context.PostedInvoiceMsts.Where(
+                        pim =>
+                        pim.TempNumber == tempNumber && pim.POSTED && pim.INVOICE_DATE == lstInvDate).
+                        Max(pim => pim.InvoiceNo);
+
+                DateTime? lstCdtDate =
+                    context.PostedInvoiceMsts.Where(
+                        pim => pim.TempNumber == tempNumber && pim.POSTED && pim.TransactionType == "C").
+                        Max(pim => pim.INVOICE_DATE);
+                int? lstCdtNo =
+                    context.PostedInvoiceMsts.Where(
+                        pim =>
+                        pim.TempNumber == tempNumber && pim.POSTED && pim.INVOICE_DATE == lstCdtDate && pim.TransactionType == "C").
+                        Max(pim => pim.InvoiceNo);
+
+
+                TemplateMst tmplate = context.TemplateMsts.Find(tempNumber);
+                var templateViewModel = new TemplateViewModel(tmplate, "Invoice Post");
+
+                // A template's cycle is complete when its posted, held and
+                // rejected invoices, not counting credits or fully credited
+                // invoices, add up to NoOfInv. The completed flag and the
+                // message are set only on that first change from incomplete.
+                if ((postCount + heldCount + RejectCount) == tmplate.NoOfInv)
+                {
+                    if (!tmplate.Completed)
+                    {
+                        templateViewModel.SaveInvoiceTotals(true, lstInvNo, postCount, lstInvDate,
+                                                            lstCdtNo, lstCdtDate, heldCount, RejectCount);
+                        MessageBox.Show("The Billing Cycle for the Template No. " + tempNumber + " is over and is marked as Completed");
+                    }
+                    else
+                    {
+                        templateViewModel.SaveInvoiceTotals(tmplate.Completed, lstInvNo, postCount, lstInvDate,
+                                                            lstCdtNo, lstCdtDate, heldCount, RejectCount);
+                    }
+                }
+                else
+                {
+                    templateViewModel.SaveInvoiceTotals(tmplate.Completed, lstInvNo, postCount, lstInvDate,
+                                                            lstCdtNo, lstCdtDate, heldCount, RejectCount);
+                }
+            }
+        }
 
         #region FlagAsPosted
 

@@ -432,7 +432,7 @@ namespace SOLVOVIO.ViewModel
         /// <summary>
         /// Returns true to cancel the close: the user chose Cancel, or the save failed.
         /// </summary>
-        public bool Close()
+        public virtual bool Close()
         {
             if (!SaveNeeded)
                 return false;
@@ -562,7 +562,7 @@ namespace SOLVOVIO.ViewModel
             }
         }
 
-        private static void WriteHeader(dynamic post, PostedInvoiceMst invoice, int invoiceNumber, bool salesOrder)
+        internal static void WriteHeader(dynamic post, PostedInvoiceMst invoice, int invoiceNumber, bool salesOrder)
         {
             DateTime invoiceDate = invoice.INVOICE_DATE ?? DateTime.Today;
             if (salesOrder)
@@ -617,7 +617,7 @@ namespace SOLVOVIO.ViewModel
             post.AMOUNT_PREPAID = invoice.AMOUNT_PREPAID;
         }
 
-        private static void WriteItem(dynamic item, PostedInvoiceDtl invoiceDtl, int invoiceNumber)
+        internal static void WriteItem(dynamic item, PostedInvoiceDtl invoiceDtl, int invoiceNumber)
         {
             item.INVOICE_NUMBER = invoiceNumber;
             item.ITEM_NUMBER = invoiceDtl.ITEM_NUMBER;

@@ -11,5 +11,14 @@ namespace SOLVOVIO.ViewModel
         {
             Edit();
         }
+
+        /// <summary>
+        /// A posted credit note is shown, not saved: what sorting or the line dialog changed is dropped
+        /// with the view.
+        /// </summary>
+        public override bool Close()
+        {
+            return false;
+        }
     }
 }
