@@ -40,8 +40,8 @@ namespace SOLVOVIO.Model
         }
         public string StatusText
         {
-            // A true status means the update has not been applied yet.
-            get { return status ? "Pending" : "Completed"; }
+            // A true status means the update has been applied.
+            get { return status ? "Completed" : "Pending"; }
         }
 
 

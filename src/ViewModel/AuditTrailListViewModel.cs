@@ -598,13 +598,13 @@ namespace SOLVOVIO.ViewModel
         }
 
         /// <summary>
-        /// Sets the backing list to null, so the next AuditTrailsView read builds a view over null
-        /// rather than reloading rows.
+        /// Reloads the rows from the database, and the next AuditTrailsView read builds a fresh view
+        /// over them.
         /// </summary>
         private void RefreshCmdExecuted(object param)
         {
             this._AuditTrailsView.CurrentChanged -= AuditTrailsViewOnCurrentChanged;
-            this._AuditTrails = null; // force refresh of the collection
+            ResetView();
             this._AuditTrailsView = null;
             OnPropertyChanged("AuditTrailsView");
             ApplyGridSorting();

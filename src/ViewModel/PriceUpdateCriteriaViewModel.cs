@@ -371,6 +371,11 @@ namespace SOLVOVIO.ViewModel
                 "ALTER TABLE PriceUpdateSelects DROP COLUMN PriceUpdateSelectid  ALTER TABLE PriceUpdateSelects ADD PriceUpdateSelectid int IDENTITY NOT NULL CONSTRAINT PriceUpdateSelectsPK PRIMARY KEY";
             sql = sql + " DBCC CHECKIDENT (\"PriceUpdateSelects\", RESEED, 0)";
 
+            // SQL Server refuses to drop a column that a primary key depends on, so the table's
+            // primary key, whatever its name, is dropped first and the batch above re-adds it.
+            db.Database.ExecuteSqlCommand(
+                "DECLARE @pk sysname = (SELECT name FROM sys.key_constraints WHERE type = 'PK' AND parent_object_id = OBJECT_ID('PriceUpdateSelects')) " +
+                "IF @pk IS NOT NULL EXEC('ALTER TABLE PriceUpdateSelects DROP CONSTRAINT ' + QUOTENAME(@pk))");
             db.Database.ExecuteSqlCommand(sql);
 
             foreach (var p in priceUpdateCriteria)

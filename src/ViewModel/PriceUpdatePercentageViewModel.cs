@@ -278,13 +278,21 @@ namespace SOLVOVIO.ViewModel
 			{
 				using (IProgressReporter reporter = ViewController.StartProgressReport("Saving PriceUpdatePercentage", "Saving"))
 				{
-				    if (IsNew)
+				    // A changed percentage is dated today too, and its old values go to the history.
+				    bool changed = !IsNew && _context.Entry(_priceUpdatePercentage).State == EntityState.Modified;
+				    if (IsNew || changed)
 				    {
-                        // Only new records get today's date stamped here; edited records keep
-                        // whatever date is on the entity.
                         _priceUpdatePercentage.LastUpdateDate= System.DateTime.Today;
 				    }
                     _context.SaveChanges();
+				    if (changed)
+				    {
+				        NewHistoryRecord(originalcode, originaldesc, originalpercentage, originaldate);
+				        originaldate = _priceUpdatePercentage.LastUpdateDate;
+				        originalpercentage = _priceUpdatePercentage.Percentage;
+				        originalcode = _priceUpdatePercentage.PriceUpdateCode;
+				        originaldesc = _priceUpdatePercentage.Description;
+				    }
                     Modified = false;
                     reporter.Progress = 100;
                     reporter.ProgressText = "Saved";
