@@ -206,9 +206,8 @@ namespace SOLVOVIO.ViewModel
             // Any part that fails to parse gives UnsetValue rather than a partly filled criterion.
             if (!good) return System.Windows.DependencyProperty.UnsetValue;
             
-            // Empty is always false here, so Convert hands this Value straight back, even when val
-            // is null.
-            return new ReportCriteria() { Empty = false, Value = val, Condition = condition, Join = join, Field = field };
+            // A cleared date picker or drop-down gives null, which is an empty criterion.
+            return new ReportCriteria() { Empty = val == null, Value = val, Condition = condition, Join = join, Field = field };
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data.Entity;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Data;
 using System.Windows.Input;
 using DrWPF.Windows.Data;
@@ -177,11 +178,13 @@ namespace SOLVOVIO.ViewModel
 			// current item, which ends here.
 			if (_criteriaSetNamesView.CurrentItem == null) return;
 			var entity = DbHelper.GetDb();
-			var report = entity.ReportsOlds.FirstOrDefault(rp => rp.ReportName == SelectedReport);
+			// Sets are read against the same Reports row that they are saved against.
+			var report = entity.Reports.FirstOrDefault(rp => rp.ReportName == SelectedReport);
 			if (report == null) return;
 
+			var setName = _criteriaSetNamesView.CurrentItem.ToString();
 			var defCriteria =
-				report.ReportDefCriterias.FirstOrDefault(rc => rc.CriteriaName == _criteriaSetNamesView.CurrentItem.ToString());
+				entity.ReportDefCriterias.FirstOrDefault(rc => rc.ReportNo == report.ReportNo && rc.CriteriaName == setName);
 
 			if (defCriteria == null) return;
 
@@ -274,18 +277,57 @@ namespace SOLVOVIO.ViewModel
 				// The field is set before LoadCriteriaSetNames because that method queries by
 				// SelectedReport.
 				_selectedReport = value;
+				OfferGroupCriteria();
 				LoadCriteriaSetNames();
 				OnPropertyChanged("SelectedReport");
 			}
+		}
+
+		List<string> _selectedGroup;
+
+		/// <summary>
+		/// Whether the selected report's group offers each criterion, by field name.
+		/// </summary>
+		public Dictionary<string, bool> CriteriaOffered { get; private set; }
+
+		/// <summary>
+		/// A group offers the criteria that its *ReportCriteriaField enum names and that its report
+		/// rows carry with the criterion's type; another group starts with its criteria afresh.
+		/// </summary>
+		void OfferGroupCriteria()
+		{
+			var groups = new[]
+			{
+				Tuple.Create(_templateReports, typeof(TemplateReport), typeof(TemplateReportCriteriaField)),
+				Tuple.Create(_forecastReports, typeof(InvoiceReport), typeof(ReportCriteriaField)),
+				Tuple.Create(_comparisonReports, typeof(ComparisonReport), typeof(ComparisonReportCriteriaField)),
+				Tuple.Create(_auditTrailReports, typeof(AuditTrailReport), typeof(AuditTrailReportCriteriaField)),
+				Tuple.Create(_POReports, typeof(POReport), typeof(POReportCriteriaField)),
+				Tuple.Create(_deferredIncomeReports, typeof(DeferredIncomeReport), typeof(DeferredIncomeReportCriteriaField))
+			};
+			var group = groups.FirstOrDefault(g => g.Item1.Contains(SelectedReport));
+			if (group != null && group.Item1 == _selectedGroup) return;
+			_selectedGroup = group == null ? null : group.Item1;
+			ReBuildCriteriaDictionary();
+
+			var offered = new Dictionary<string, bool>();
+			foreach (ReportCriteriaField field in Enum.GetValues(typeof(ReportCriteriaField)))
+			{
+				var property = group == null ? null : group.Item2.GetProperty(field.ToString(), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+				offered[field.ToString()] = property != null && Enum.IsDefined(group.Item3, field.ToString()) &&
+					(Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType) == FieldTypeLookup(field);
+			}
+			CriteriaOffered = offered;
+			OnPropertyChanged("CriteriaOffered");
 		}
 
 		void LoadCriteriaSetNames()
 		{
 			_criteriaSetNames.Clear();
 			var entity = DbHelper.GetDb();
-			var report = entity.ReportsOlds.FirstOrDefault(rp => rp.ReportName == SelectedReport);
+			var report = entity.Reports.FirstOrDefault(rp => rp.ReportName == SelectedReport);
 			if (report == null) return;
-			foreach (var criteriaSetName in report.ReportDefCriterias)
+			foreach (var criteriaSetName in entity.ReportDefCriterias.Where(rc => rc.ReportNo == report.ReportNo))
 			{
 				_criteriaSetNames.Add(criteriaSetName.CriteriaName);
 			}
@@ -459,6 +501,8 @@ namespace SOLVOVIO.ViewModel
 			ReBuildCriteriaDictionary();
 
 			BuildLists();
+
+			OfferGroupCriteria();
 		}
 
 		#endregion
@@ -533,6 +577,10 @@ namespace SOLVOVIO.ViewModel
 			CriteriaList[ReportCriteriaField.CUSTOMER_ACCOUNT] = (from tm in entity.TemplateAuditTrails
 														   orderby tm.CUSTOMER_ACCOUNT
 														   select tm.CUSTOMER_ACCOUNT).AsEnumerable().Distinct().Select(y => (object)y).ToList();
+
+			CriteriaList[ReportCriteriaField.USER] = (from tm in entity.TemplateAuditTrails
+														   orderby tm.USER
+														   select tm.USER).AsEnumerable().Distinct().Select(y => (object)y).ToList();
 
 			CriteriaList[ReportCriteriaField.TEMPLATE_NUMBER] = (from tm in entity.TemplateAuditTrails
 														   orderby tm.TEMPLATE_NUMBER

@@ -86,6 +86,8 @@ namespace SOLVOVIO.ViewModel
                     // empty start value makes the first row always open a new template.
                     string lLastTempID = "";
                     StreamReader sr1 = new StreamReader(_StrFileName);
+                    // The first line is the header that Validate skips.
+                    sr1.ReadLine();
                     while ((fline = sr1.ReadLine()) != null)
                     {
                         // Fields are split on every comma, so column positions below count commas

@@ -173,6 +173,8 @@ namespace SOLVOVIO.ViewModel
         public TemplateImportViewModel(TemplateImport templateImport)
         {
             _templateImport = templateImport;
+            // The invoice history import reads the stored invoices through it.
+            Context = DbHelper.GetDb();
         }
       
         public static TemplateImportViewModel EditImportTemplate(TemplateImport templateImport)

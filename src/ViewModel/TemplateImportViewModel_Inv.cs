@@ -103,6 +103,8 @@ namespace SOLVOVIO.ViewModel
                 string lastInvoice = "";
 
                 StreamReader textFile = new StreamReader(_StrFileName);
+                // The first line is the header that Validate skips.
+                textFile.ReadLine();
                 string textLine;
                 while ((textLine = textFile.ReadLine()) != null)
                 {
