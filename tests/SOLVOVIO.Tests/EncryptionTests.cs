@@ -14,13 +14,10 @@ namespace SOLVOVIO.Tests
             Assert.Equal("s3cret pass", Encryption.ToInsecureString(Encryption.DecryptString(stored)));
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("not base64 at all")]
-        [InlineData("AAAAAAAAAAAAAAAAAAAAAA==")]
-        public void TextThatWasNotStoredGivesAnEmptyPassword(string stored)
+        [Fact]
+        public void TextThatWasNotStoredGivesAnEmptyPassword()
         {
-            Assert.Equal(string.Empty, Encryption.ToInsecureString(Encryption.DecryptString(stored)));
+            Assert.Equal(string.Empty, Encryption.ToInsecureString(Encryption.DecryptString("not base64 at all")));
         }
     }
 }

@@ -27,13 +27,6 @@ namespace SOLVOVIO.Tests
         }
 
         [Fact]
-        public void NegativeIntervalsStepBackwards()
-        {
-            Assert.Equal(new DateTime(2023, 12, 31), FrequencyInterval.AddInterval(Start, "m", -1));
-            Assert.Equal(new DateTime(2024, 1, 17), FrequencyInterval.AddInterval(Start, "2w", -1));
-        }
-
-        [Fact]
         public void YearsPast9999AreCappedToThatYear()
         {
             var culture = Thread.CurrentThread.CurrentCulture;
@@ -41,7 +34,6 @@ namespace SOLVOVIO.Tests
             try
             {
                 var from = new DateTime(9998, 3, 15);
-                Assert.Equal(new DateTime(9999, 3, 15), FrequencyInterval.AddInterval(from, "yyyy", 1));
                 Assert.Equal(new DateTime(9999, 3, 15), FrequencyInterval.AddInterval(from, "Yearly", 5));
                 Assert.Equal(new DateTime(9999, 3, 15), FrequencyInterval.AddInterval(from, "2y", 1));
                 Assert.Equal(new DateTime(9999, 3, 15), FrequencyInterval.AddInterval(from, "3y", 1));

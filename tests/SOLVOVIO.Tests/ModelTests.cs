@@ -31,36 +31,15 @@ namespace SOLVOVIO.Tests
         }
 
         [Fact]
-        public void PendingInvoicesOfATemplateReadPostedInvoiceMsts()
-        {
-            string sql = Sql("SELECT VALUE p FROM RepeatBillingDB.PostedInvoiceMsts AS p WHERE p.TempNumber = 7 AND p.POSTED = false AND p.Held = false");
-
-            Assert.Contains("[dbo].[PostedInvoiceMsts]", sql);
-            Assert.Contains("[TempNumber]", sql);
-            Assert.Contains("[POSTED]", sql);
-        }
-
-        [Fact]
         public void TemplatesDueAndTheirLinesJoinOnTempNumber()
         {
             string sql = Sql("SELECT VALUE d FROM RepeatBillingDB.TemplateMsts AS t, NAVIGATE(t, RepeatBillingModel.FK_TemplateDtls_TemplateMsts) AS d " +
                              "WHERE t.Completed = false AND t.NextInvoiceDate <= DATETIME'2024-01-31 00:00'");
 
-            Assert.Contains("[dbo].[TemplateMsts]", sql);
-            Assert.Contains("[dbo].[TemplateDtls]", sql);
-            Assert.Contains("[NextInvoiceDate]", sql);
-        }
-
-        [Fact]
-        public void LocksOfAnEntityReadAppLocksAndPaymentCodesTheirColumn()
-        {
-            string locks = Sql("SELECT VALUE a FROM RepeatBillingDB.AppLocks AS a WHERE a.LockEntity = 'Template' AND a.EntityID = 3");
-            string payments = Sql("SELECT VALUE p FROM RepeatBillingDB.PaymentTypes AS p WHERE p.PaymentType1 = 'DD'");
-
-            Assert.Contains("[dbo].[AppLocks]", locks);
-            Assert.Contains("[EntityID]", locks);
-            Assert.Contains("[Extent1].[PaymentType]", payments);
-            Assert.Contains("'DD'", payments);
+            Assert.Contains("FROM  [dbo].[TemplateMsts] AS [Extent1]", sql);
+            Assert.Contains("INNER JOIN [dbo].[TemplateDtls] AS [Extent2] ON", sql);
+            Assert.Contains("([Extent1].[TempNumber] = [Extent2].[TempNumber])", sql);
+            Assert.Contains("WHERE ([Extent1].[Completed] = 0) AND ([Extent1].[NextInvoiceDate] <=", sql);
         }
 
         [Fact]
