@@ -16,6 +16,8 @@ namespace SOLVOVIO
         /// </summary>
         private void ApplicationStartup(object sender, StartupEventArgs e)
         {
+            // Boxes that update their source as typed keep what is typed, so "12." stays "12.".
+            FrameworkCompatibilityPreferences.KeepTextBoxDisplaySynchronizedWithTextProperty = false;
             if (new LoginView().ShowDialog() != true)
             {
                 Shutdown();

@@ -423,8 +423,8 @@ namespace SOLVOVIO.ViewModel
         }
 
         /// <summary>
-        /// Sort descriptions are added, not replaced, so calling this on a view that already holds
-        /// them adds duplicates.
+        /// The view's sort descriptions are replaced by the saved ones, so calling this on a view
+        /// that already holds them adds no duplicates.
         /// </summary>
         private void ApplyGridSorting()
         {
@@ -434,23 +434,24 @@ namespace SOLVOVIO.ViewModel
             if (this._sorts != null)
             {
                 // apply sorting on the grid per column
+                this._AuditTrailsView.SortDescriptions.Clear();
                 foreach (var sd in this._sorts) this._AuditTrailsView.SortDescriptions.Add(new SortDescription(sd.PropertyName, sd.Direction));
             }
             _AuditTrailsView.MoveCurrentToPosition(this._currentPos);
         }
 
         /// <summary>
-        /// An index of -1 (no field chosen) skips the lookup and leaves the previous valid values
-        /// in place.
+        /// An index of 0 (the blank entry, with no values method) or -1 (no field chosen) skips the
+        /// lookup and leaves the previous valid values in place.
         /// </summary>
         private void GetValidValuesforFilter(int filter)
         {
             ViewController.WaitCursor();
             using (var db = DbHelper.GetDb())
             {
-                if (filter == 1 && FilterIdx1 >= 0)
+                if (filter == 1 && FilterIdx1 > 0)
                     this.FilterValidValues1 = FilterFieldsData[this.FilterIdx1].ValuesMethod(db).ToArray();
-                if (filter == 2 && FilterIdx2 >= 0)
+                if (filter == 2 && FilterIdx2 > 0)
                     this.FilterValidValues2 = FilterFieldsData[this.FilterIdx2].ValuesMethod(db).ToArray();
             }
             ViewController.UnWaitCursor();

@@ -694,9 +694,9 @@ namespace SOLVOVIO.ViewModel
             ViewController.WaitCursor();
             using (var context = DbHelper.GetDb())
             {
-                if (filter == 1 && FilterIdx1 >= 0)
+                if (filter == 1 && FilterIdx1 > 0)
                     FilterValidValues1 = FilterFieldsData[FilterIdx1].ValuesMethod(context).ToArray();
-                if (filter == 2 && FilterIdx2 >= 0)
+                if (filter == 2 && FilterIdx2 > 0)
                     FilterValidValues2 = FilterFieldsData[FilterIdx2].ValuesMethod(context).ToArray();
             }
             ViewController.UnWaitCursor();

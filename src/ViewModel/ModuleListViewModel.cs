@@ -151,12 +151,9 @@ namespace SOLVOVIO.ViewModel
                     return;
                 }
                 ModuleViewModel sr = ViewController.NewModule(accountRef);
-                // An empty Code means the new-module dialog ended without a saved record, so
-                // nothing is added to the list.
-                if (sr.Module.Code != "")
-                {
-                    _Modules.Add(sr.Module);
-                }
+                // The list is reloaded as Refresh does, so only a saved module appears and the
+                // refresh stamp stays right.
+                RefreshList();
             }
         }
         #endregion
@@ -327,8 +324,8 @@ namespace SOLVOVIO.ViewModel
         }
 
         /// <summary>
-        /// The saved sorts are appended to whatever the view already has. Calling this on a view
-        /// that still holds them adds duplicate entries, since the getter calls it on every read.
+        /// The saved sorts replace whatever the view already has, so the getter can call this on
+        /// every read without adding duplicate entries.
         /// </summary>
         private void ApplyGridSorting()
         {
@@ -336,6 +333,7 @@ namespace SOLVOVIO.ViewModel
             if (_sorts != null)
             {
                 {
+                    _ModulesView.SortDescriptions.Clear();
                     foreach (var sd in _sorts) _ModulesView.SortDescriptions.Add(new SortDescription(sd.PropertyName, sd.Direction));
                 }
             }

@@ -375,7 +375,8 @@ namespace SOLVOVIO.ViewModel
             // primary key, whatever its name, is dropped first and the batch above re-adds it.
             db.Database.ExecuteSqlCommand(
                 "DECLARE @pk sysname = (SELECT name FROM sys.key_constraints WHERE type = 'PK' AND parent_object_id = OBJECT_ID('PriceUpdateSelects')) " +
-                "IF @pk IS NOT NULL EXEC('ALTER TABLE PriceUpdateSelects DROP CONSTRAINT ' + QUOTENAME(@pk))");
+                "DECLARE @sql nvarchar(300) = 'ALTER TABLE PriceUpdateSelects DROP CONSTRAINT ' + QUOTENAME(@pk) " +
+                "IF @pk IS NOT NULL EXEC(@sql)");
             db.Database.ExecuteSqlCommand(sql);
 
             foreach (var p in priceUpdateCriteria)

@@ -134,12 +134,9 @@ namespace SOLVOVIO.ViewModel
                 }
                 PriceUpdatePercentageViewModel priceUpdatePercentage =
                     ViewController.NewPriceUpdatePercentage(viewMode);
-                // A PriceUpdateCode of "" after the dialog is taken as cancelled, so nothing is
-                // added to the list.
-                if (priceUpdatePercentage.PriceUpdatePercentage.PriceUpdateCode != "")
-                {
-                    _PriceUpdatePercentages.Add(priceUpdatePercentage.PriceUpdatePercentage);
-                }
+                // The list is reloaded as Refresh does, so only a saved record appears and the
+                // refresh stamp stays right.
+                RefreshList();
             }
         }
 
@@ -269,8 +266,7 @@ namespace SOLVOVIO.ViewModel
 					}
                     _lastRefreshStamp = GetLatestTimeStamp();
                 }
-                // This runs on every get, so each call adds the saved sort descriptions again on
-                // top of those already on the view.
+                // This runs on every get; the saved sort descriptions replace those on the view.
                 ApplyGridSorting();
                 return _PriceUpdatePercentagesView;
             }
@@ -290,6 +286,7 @@ namespace SOLVOVIO.ViewModel
             if (_PriceUpdatePercentagesView == null) return;
             if (_sorts != null)
             {
+                _PriceUpdatePercentagesView.SortDescriptions.Clear();
                 foreach (SortDescription s in _sorts)
                     _PriceUpdatePercentagesView.SortDescriptions.Add(new SortDescription(s.PropertyName, s.Direction));
             }

@@ -40,6 +40,7 @@ namespace SOLVOVIO.ViewModel
 
             if (_sorts != null)
             {
+                _templatesView.SortDescriptions.Clear();
                 foreach (var s in _sorts) //previous sorts
                 {
                     _templatesView.SortDescriptions.Add(new SortDescription(s.PropertyName, s.Direction));
