@@ -163,6 +163,7 @@ namespace SOLVOVIO.ViewModel
             {
                 _currentGridItem = value;
                 CurrentRowIdx = _currentGridItem is CreditNoteItemDetailViewModel ? CreditNoteDtls.CurrentPosition : CreditNoteDtls.Count;
+                OnPropertyChanged("CurrentGridItem");
             }
         }
 
@@ -241,7 +242,8 @@ namespace SOLVOVIO.ViewModel
 
         private void RowDtlPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "Net" || e.PropertyName == "Vat")
+            // An empty name (a cancelled line put back) changes every property, Net and Vat too.
+            if (e.PropertyName == "Net" || e.PropertyName == "Vat" || string.IsNullOrEmpty(e.PropertyName))
                 CalcTotals();
         }
 
@@ -284,7 +286,10 @@ namespace SOLVOVIO.ViewModel
         {
             try
             {
-                CreditNoteDtls.CommitEdit();
+                if (CreditNoteDtls.CurrentEditItem != null)
+                    CreditNoteDtls.CommitEdit();
+                if (CreditNoteDtls.CurrentAddItem != null)
+                    CreditNoteDtls.CommitNew();
                 CalcTotals();
                 if (InvCreditedInFull && _invoiceMst != null && !_invoiceMst.InvCreditedInFull)
                 {

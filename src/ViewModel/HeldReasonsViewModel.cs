@@ -308,12 +308,8 @@ namespace SOLVOVIO.ViewModel {
         /// </summary>
         internal bool SaveNeeded {
             get {
-                // Asks for the entry state of the collection object itself, not of each reason in
-                // it.
-                return _heldTxts != null &&
-                       (_context.Entry(_heldTxts).State == EntityState.Modified ||
-                        _context.Entry(_heldTxts).State == EntityState.Added ||
-                        _context.Entry(_heldTxts).State == EntityState.Deleted);
+                // Asks the context whether any reason it tracks was added, changed or deleted.
+                return _context.ChangeTracker.HasChanges();
             }
         }
         #endregion SaveChanges

@@ -378,7 +378,7 @@ namespace SOLVOVIO.ViewModel
             {
                 DisplayText = "Customer Name",
                 ValuesMethod = context => context.PostedInvoiceMsts.Where(pim => pim.POSTED == _notPosted).Select(pim => pim.NAME).Distinct(),
-                QueryMethod = (context, value, mstSet) => mstSet.Where(pim => pim.NAME.ToLower().Contains(value.ToString().ToLower()))
+                QueryMethod = (context, value, mstSet) => mstSet.Where(pim => (pim.NAME ?? "").ToLower().Contains(value.ToString().ToLower()))
             },
             new FilterField
             {
@@ -457,19 +457,19 @@ namespace SOLVOVIO.ViewModel
             {
                 DisplayText = "Notes 1",
                 ValuesMethod = context => context.PostedInvoiceMsts.Where(pim => pim.POSTED == _notPosted).Select(pim => pim.NOTES_1).Distinct(),
-                QueryMethod = (context, value, mstSet) => mstSet.Where(pim => pim.NOTES_1.ToLower().Contains(value.ToString().ToLower()))
+                QueryMethod = (context, value, mstSet) => mstSet.Where(pim => (pim.NOTES_1 ?? "").ToLower().Contains(value.ToString().ToLower()))
             },
             new FilterField
             {
                 DisplayText = "Notes 2",
                 ValuesMethod = context => context.PostedInvoiceMsts.Where(pim => pim.POSTED == _notPosted).Select(pim => pim.NOTES_2).Distinct(),
-                QueryMethod = (context, value, mstSet) => mstSet.Where(pim => pim.NOTES_2.ToLower().Contains(value.ToString().ToLower()))
+                QueryMethod = (context, value, mstSet) => mstSet.Where(pim => (pim.NOTES_2 ?? "").ToLower().Contains(value.ToString().ToLower()))
             },
             new FilterField
             {
                 DisplayText = "Notes 3",
                 ValuesMethod = context => context.PostedInvoiceMsts.Where(pim => pim.POSTED == _notPosted).Select(pim => pim.NOTES_3).Distinct(),
-                QueryMethod = (context, value, mstSet) => mstSet.Where(pim => pim.NOTES_3.ToLower().Contains(value.ToString().ToLower()))
+                QueryMethod = (context, value, mstSet) => mstSet.Where(pim => (pim.NOTES_3 ?? "").ToLower().Contains(value.ToString().ToLower()))
             },
             new FilterField
             {
@@ -896,7 +896,8 @@ namespace SOLVOVIO.ViewModel
                     {
                         DateTime x = DateTime.Parse(FilterValue2);
                         filteredSet = FilterFieldsData[FilterIdx2].QueryMethod(context, FilterValue2, unfilteredSet);
-                        return filteredSet;
+                        if (filteredSet != null)
+                            unfilteredSet = filteredSet;
                     }
                     catch
                     {
@@ -2001,12 +2002,12 @@ namespace SOLVOVIO.ViewModel
                         pim.TempNumber == tempNumber && pim.POSTED && pim.TransactionType != "C").
                         Max(pim => pim.INVOICE_DATE);
                 // The last invoice number is the highest one among posted
-                // invoices carrying the latest posted date. Both values are
+                // invoices (not credits) carrying the latest posted date. Both values are
                 // null when the template has nothing posted.
                 int? lstInvNo =
                     context.PostedInvoiceMsts.Where(
                         pim =>
-                        pim.TempNumber == tempNumber && pim.POSTED && pim.INVOICE_DATE == lstInvDate).
+                        pim.TempNumber == tempNumber && pim.POSTED && pim.INVOICE_DATE == lstInvDate && pim.TransactionType != "C").
                         Max(pim => pim.InvoiceNo);
 
                 DateTime? lstCdtDate =

@@ -281,6 +281,7 @@ namespace SOLVOVIO.ViewModel
                 _currentGridItem = value;
                 // Use the datagrid current position rather than calculating it from the item
                 CurrentRowIdx = _currentGridItem is InvoiceItemDetailViewModel ? InvoiceDtls.CurrentPosition : InvoiceDtls.Count;
+                OnPropertyChanged("CurrentGridItem");
             }
         }
 
@@ -352,7 +353,8 @@ namespace SOLVOVIO.ViewModel
 
         private void RowDtlPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "Net" || e.PropertyName == "Vat")
+            // An empty name (a cancelled line put back) changes every property, Net and Vat too.
+            if (e.PropertyName == "Net" || e.PropertyName == "Vat" || string.IsNullOrEmpty(e.PropertyName))
                 CalcTotals();
         }
 
@@ -416,7 +418,10 @@ namespace SOLVOVIO.ViewModel
         {
             try
             {
-                InvoiceDtls.CommitEdit();
+                if (InvoiceDtls.CurrentEditItem != null)
+                    InvoiceDtls.CommitEdit();
+                if (InvoiceDtls.CurrentAddItem != null)
+                    InvoiceDtls.CommitNew();
                 CalcTotals();
                 Context.SaveChanges();
                 Modified = false;
