@@ -265,7 +265,11 @@ namespace SOLVOVIO.ViewModel
                                     DEL_NAME = tempMst.DEL_NAME,
                                     TempNumber = tempMst.TempNumber,
                                     NAME = tempMst.NAME,
-                                    tempname = tempMst.TempName
+                                    tempname = tempMst.TempName,
+                                    Frequency = tempMst.Frequency,
+                                    INVOICE_TYPE = tempMst.INVOICE_TYPE,
+                                    Held = tempMst.Held,
+                                    Completed = tempMst.Completed
                                 };
 
                                 if (tempMst.PO_END_DATE != null)

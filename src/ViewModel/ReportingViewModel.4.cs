@@ -124,6 +124,7 @@ namespace SOLVOVIO.ViewModel
                                                 POSTED = pim.POSTED,
                                                 Post_Number = pim.Post_Number,
                                                 PAYMENT_REF = pim.PAYMENT_REF,
+                                                PO_END_DATE = pim.PO_END_DATE,
                                                 TempName = pim.TempName,
                                                 TempNumber = pim.TempNumber,
                                                 TransactionType = pim.TransactionType
@@ -217,6 +218,7 @@ namespace SOLVOVIO.ViewModel
                                                 POSTED = pim.POSTED,
                                                 Post_Number = pim.Post_Number,
                                                 PAYMENT_REF = pim.PAYMENT_REF,
+                                                PO_END_DATE = pim.PO_END_DATE,
                                                 TempName = pim.TempName,
                                                 TempNumber = pim.TempNumber,
                                                 TransactionType = pim.TransactionType
@@ -412,9 +414,10 @@ namespace SOLVOVIO.ViewModel
                     _criteriaSetNames.Add(DefaultName);
                 }
                 // Each criterion is written to the column mapped in _reportDefMap by reflection as
-                // a string; a criterion with no mapping or no matching property throws.
-                foreach(var rc in Criteria.Where(rc => !rc.Value.Empty))
-                    reportDefCrit.GetType().GetProperty(_reportDefMap[rc.Key].DbColName).SetValue(reportDefCrit, rc.Value.Value.ToString(), null);
+                // a string, an empty one as null; a criterion with no mapping or no matching
+                // property throws.
+                foreach(var rc in Criteria)
+                    reportDefCrit.GetType().GetProperty(_reportDefMap[rc.Key].DbColName).SetValue(reportDefCrit, rc.Value.Empty ? null : rc.Value.Value.ToString(), null);
                 db.SaveChanges();
                 _criteriaSetNamesView.MoveCurrentTo(DefaultName);
                 OnPropertyChanged("CriteriaSetNamesView");
@@ -472,10 +475,10 @@ namespace SOLVOVIO.ViewModel
                 reportDefCrit.CriteriaName = CriteriaSetText;
                 _criteriaSetNames.Add(CriteriaSetText);
             }
-            // Only non-empty criteria are written, so columns of criteria cleared since the last
-            // save keep their stored values.
-            foreach (var rc in Criteria.Where(rc => !rc.Value.Empty))
-                reportDefCrit.GetType().GetProperty(_reportDefMap[rc.Key].DbColName).SetValue(reportDefCrit, rc.Value.Value.ToString(), null);
+            // Empty criteria are written as null, so a criterion cleared since the last save
+            // comes back empty.
+            foreach (var rc in Criteria)
+                reportDefCrit.GetType().GetProperty(_reportDefMap[rc.Key].DbColName).SetValue(reportDefCrit, rc.Value.Empty ? null : rc.Value.Value.ToString(), null);
             db.SaveChanges();
         }
     }

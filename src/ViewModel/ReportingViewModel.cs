@@ -211,9 +211,7 @@ namespace SOLVOVIO.ViewModel
 				}
 				else
 				{
-					// Bool fields fall through every branch and keep the copied value while Empty
-					// is still set to false below; a new field type needs a branch here as well as
-					// in FieldTypeLookup.
+					// A new field type needs a branch here as well as in FieldTypeLookup.
 					if (criteriaMap.Value.FieldType == typeof (string))
 						tempCriteria.Value = str;
 					else if (criteriaMap.Value.FieldType == typeof (DateTime))
@@ -222,6 +220,8 @@ namespace SOLVOVIO.ViewModel
 						tempCriteria.Value = int.Parse(str);
 					else if (criteriaMap.Value.FieldType == typeof (double))
 						tempCriteria.Value = double.Parse(str);
+					else if (criteriaMap.Value.FieldType == typeof (bool))
+						tempCriteria.Value = bool.Parse(str);
 
 					tempCriteria.Empty = false;
 					_criteria[criteriaMap.Key] = tempCriteria;

@@ -431,7 +431,7 @@ namespace SOLVOVIO.ViewModel
                             }
                             if (int.TryParse(TemplateImport.NOTES_3, out lTest))
                             {
-                                _templateMst.NOTES_2 = Row[Convert.ToInt32(TemplateImport.NOTES_2) - 1];
+                                _templateMst.NOTES_3 = Row[Convert.ToInt32(TemplateImport.NOTES_3) - 1];
                             }
                             if (int.TryParse(TemplateImport.CONSIGNMENT, out lTest))
                             {

@@ -390,11 +390,9 @@ namespace SOLVOVIO.ViewModel
                             _postedInvoiceMst.NOTES_2 = data[Convert.ToInt32(TemplateImport.NOTES_2) - 1];
                         }
 
-                        // A mapped NOTES_3 column copies the NOTES_2 cell into NOTES_2. NOTES_3
-                        // itself is never set here.
                         if (Int32.TryParse(TemplateImport.NOTES_3, out outi) == true)
                         {
-                            _postedInvoiceMst.NOTES_2 = data[Convert.ToInt32(TemplateImport.NOTES_2) - 1];
+                            _postedInvoiceMst.NOTES_3 = data[Convert.ToInt32(TemplateImport.NOTES_3) - 1];
                         }
 
                         if (Int32.TryParse(TemplateImport.CONSIGNMENT, out outi) == true)

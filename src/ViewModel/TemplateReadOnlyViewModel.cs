@@ -605,6 +605,7 @@ namespace SOLVOVIO.ViewModel
                 {
                     _templateMst.TERMINATED = true;
                 }
+                OnPropertyChanged("TemplateMst");
             }
         }
 
@@ -631,6 +632,7 @@ namespace SOLVOVIO.ViewModel
                 {
                     _templateMst.Completed = true;
                 }
+                OnPropertyChanged("TemplateMst");
             }
         }
         public ICommand CmdHeldChanged
@@ -655,6 +657,7 @@ namespace SOLVOVIO.ViewModel
                 {
                     _templateMst.Held = true;
                 }
+                OnPropertyChanged("TemplateMst");
             }
 
         }
@@ -2347,6 +2350,7 @@ namespace SOLVOVIO.ViewModel
                 _context = null;
                 _templateMst = null;
                 _templateRowsView = null;
+                _templateRows.CollectionChanged -= TemplateRowsOnCollectionChanged;
                 _templateRows.Clear();
 				EditRecord(tempNo, acctRef);
             }
@@ -2356,6 +2360,7 @@ namespace SOLVOVIO.ViewModel
                 _context = null;
                 _templateMst = null;
                 _templateRowsView = null;
+				_templateRows.CollectionChanged -= TemplateRowsOnCollectionChanged;
 				_templateRows.Clear();
             	NewRecord(acctRef);
             }

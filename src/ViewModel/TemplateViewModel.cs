@@ -877,6 +877,7 @@ namespace SOLVOVIO.ViewModel
             {
                 _templateMst.TERMINATED = true;
             }
+            OnPropertyChanged("TemplateMst");
             }
         }
 
@@ -906,6 +907,7 @@ namespace SOLVOVIO.ViewModel
                 {
                     _templateMst.Completed = true;
                 }
+                OnPropertyChanged("TemplateMst");
             }
         }
 
@@ -936,6 +938,7 @@ namespace SOLVOVIO.ViewModel
                 {
                     _templateMst.Held = true;
                 }
+                OnPropertyChanged("TemplateMst");
             }
         }
 
@@ -3059,6 +3062,7 @@ namespace SOLVOVIO.ViewModel
                 _context = null;
                 _templateMst = null;
                 _templateRowsView = null;
+                _templateRows.CollectionChanged -= TemplateRowsOnCollectionChanged;
                 _templateRows.Clear();
                 EditRecord(tempNumber, accountRef);
 
@@ -3069,6 +3073,7 @@ namespace SOLVOVIO.ViewModel
                 _context = null;
                 _templateMst = null;
                 _templateRowsView = null;
+                _templateRows.CollectionChanged -= TemplateRowsOnCollectionChanged;
                 _templateRows.Clear();
                 NewRecord(accountRef);
             }
