@@ -150,7 +150,7 @@ namespace SOLVOVIO.ViewModel
                     salesLock.ShowUserMessage();
                     return;
                 }
-                ModuleViewModel sr = ViewController.NewModule(accountRef);
+                ViewController.NewModule(accountRef);
                 // The list is reloaded as Refresh does, so only a saved module appears and the
                 // refresh stamp stays right.
                 RefreshList();

@@ -132,8 +132,7 @@ namespace SOLVOVIO.ViewModel
                     dblock.ShowUserMessage();
                     return;
                 }
-                PriceUpdatePercentageViewModel priceUpdatePercentage =
-                    ViewController.NewPriceUpdatePercentage(viewMode);
+                ViewController.NewPriceUpdatePercentage(viewMode);
                 // The list is reloaded as Refresh does, so only a saved record appears and the
                 // refresh stamp stays right.
                 RefreshList();
