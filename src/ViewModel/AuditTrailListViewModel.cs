@@ -266,6 +266,7 @@ namespace SOLVOVIO.ViewModel
             // Sets every filter index to -1 and loads the full list, so a new screen starts
             // unfiltered.
             ClearFilterCmdExecuted(null);
+            ViewController.TemplateAuditTrailsChange += ResetView;
         }
 
         /// <summary>

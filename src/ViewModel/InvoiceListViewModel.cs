@@ -351,10 +351,13 @@ namespace SOLVOVIO.ViewModel
                                            join pim in context.PostedInvoiceMsts on pid.Post_Number equals (int?)pim.Post_Number
                                            where pim.POSTED == _notPosted
                                            select pid.COMMENT_1).Distinct(),
-                QueryMethod = (context, value, mstSet) => from pid in context.PostedInvoiceDtls
-                                                          join pim in mstSet on pid.Post_Number equals (int?)pim.Post_Number
-                                                          where pid.COMMENT_1 == (string)value
-                                                          select pim
+                QueryMethod = (context, value, mstSet) =>
+                {
+                    var postNumbers = (from pid in context.PostedInvoiceDtls
+                                       where pid.COMMENT_1 == (string)value
+                                       select pid.Post_Number).ToList();
+                    return mstSet.Where(pim => postNumbers.Contains(pim.Post_Number));
+                }
             },
             new FilterField
             {
@@ -363,10 +366,13 @@ namespace SOLVOVIO.ViewModel
                                            join pim in context.PostedInvoiceMsts on pid.Post_Number equals (int?)pim.Post_Number
                                            where pim.POSTED == _notPosted
                                            select pid.COMMENT_2).Distinct(),
-                QueryMethod = (context, value, mstSet) => from pid in context.PostedInvoiceDtls
-                                                          join pim in mstSet on pid.Post_Number equals (int?)pim.Post_Number
-                                                          where pid.COMMENT_2 == (string)value
-                                                          select pim
+                QueryMethod = (context, value, mstSet) =>
+                {
+                    var postNumbers = (from pid in context.PostedInvoiceDtls
+                                       where pid.COMMENT_2 == (string)value
+                                       select pid.Post_Number).ToList();
+                    return mstSet.Where(pim => postNumbers.Contains(pim.Post_Number));
+                }
             },
             new FilterField
             {
@@ -489,20 +495,26 @@ namespace SOLVOVIO.ViewModel
                 DisplayText = "Stock Code",
                 ValuesMethod = context => context.PostedInvoiceDtls.Where(pid => pid.PostedInvoiceMst.POSTED == _notPosted)
                                               .Select(pid => pid.STOCK_CODE).AsNoTracking().Distinct(),
-                QueryMethod = (context, value, mstSet) => from pid in context.PostedInvoiceDtls
-                                                          join pim in mstSet on pid.Post_Number equals (int?)pim.Post_Number
-                                                          where pid.STOCK_CODE.ToLower().Contains((string)value)
-                                                          select pim
+                QueryMethod = (context, value, mstSet) =>
+                {
+                    var postNumbers = (from pid in context.PostedInvoiceDtls
+                                       where pid.STOCK_CODE.ToLower().Contains((string)value)
+                                       select pid.Post_Number).ToList();
+                    return mstSet.Where(pim => postNumbers.Contains(pim.Post_Number));
+                }
             },
             new FilterField
             {
                 DisplayText = "Module",
                 ValuesMethod = context => context.PostedInvoiceDtls.Where(pid => pid.PostedInvoiceMst.POSTED == _notPosted)
                                               .Select(pid => pid.MODULE).AsNoTracking().Distinct(),
-                QueryMethod = (context, value, mstSet) => from pid in context.PostedInvoiceDtls
-                                                          join pim in mstSet on pid.Post_Number equals (int?)pim.Post_Number
-                                                          where pid.MODULE.ToLower().Contains((string)value)
-                                                          select pim
+                QueryMethod = (context, value, mstSet) =>
+                {
+                    var postNumbers = (from pid in context.PostedInvoiceDtls
+                                       where pid.MODULE.ToLower().Contains((string)value)
+                                       select pid.Post_Number).ToList();
+                    return mstSet.Where(pim => postNumbers.Contains(pim.Post_Number));
+                }
             },
             new FilterField
             {

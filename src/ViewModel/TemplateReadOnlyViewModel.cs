@@ -2352,6 +2352,7 @@ namespace SOLVOVIO.ViewModel
                 _templateRowsView = null;
                 _templateRows.CollectionChanged -= TemplateRowsOnCollectionChanged;
                 _templateRows.Clear();
+                _templateOriginalRows.Clear();
 				EditRecord(tempNo, acctRef);
             }
             else if (_context.Entry(_templateMst).State == EntityState.Added)
@@ -2362,6 +2363,7 @@ namespace SOLVOVIO.ViewModel
                 _templateRowsView = null;
 				_templateRows.CollectionChanged -= TemplateRowsOnCollectionChanged;
 				_templateRows.Clear();
+				_templateOriginalRows.Clear();
             	NewRecord(acctRef);
             }
             OnAllPropertyChanged();

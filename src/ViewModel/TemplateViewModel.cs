@@ -3064,6 +3064,7 @@ namespace SOLVOVIO.ViewModel
                 _templateRowsView = null;
                 _templateRows.CollectionChanged -= TemplateRowsOnCollectionChanged;
                 _templateRows.Clear();
+                _templateOriginalRows.Clear();
                 EditRecord(tempNumber, accountRef);
 
             }
@@ -3075,6 +3076,7 @@ namespace SOLVOVIO.ViewModel
                 _templateRowsView = null;
                 _templateRows.CollectionChanged -= TemplateRowsOnCollectionChanged;
                 _templateRows.Clear();
+                _templateOriginalRows.Clear();
                 NewRecord(accountRef);
             }
             OnAllPropertyChanged();
