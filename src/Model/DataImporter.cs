@@ -148,6 +148,7 @@ namespace SOLVOVIO.Model
             {
                 report.ProgressText = "Error reading Held Text";
                 Logger.ErrorException("Error reading HeldTxt from Access database", ex);
+                MessageBox.Show("Error importing data: " + ex.Message, "Data import error");
                 return false;
             }
             return true;
@@ -445,6 +446,7 @@ namespace SOLVOVIO.Model
             {
                 report.ProgressText = "Error reading Posted Invoice Master";
                 Logger.ErrorException("Error reading tblPostedInvoiceMst from Access database", ex);
+                MessageBox.Show("Error importing data: " + ex.Message, "Data import error");
                 return false;
             }
             return true;
@@ -497,6 +499,7 @@ namespace SOLVOVIO.Model
             {
                 report.ProgressText = "Error reading Invoice detail record";
                 Logger.ErrorException("Error reading tblPostedInvoiceDtl from Access database", ex);
+                MessageBox.Show("Error importing data: " + ex.Message, "Data import error");
                 return false;
             }
             return true;
