@@ -480,11 +480,12 @@ namespace SOLVOVIO.Model
 
                 LockState = LockState.Locked;
             }
-            catch (EntityCommandExecutionException e)
+            catch (Exception e) when (e is EntityCommandExecutionException || e.GetBaseException() is SqlException)
             {
-                // Only this base exception type counts as a lock conflict. Any other command
-                // failure is reported as an Error.
-                if (e.GetBaseException().GetType() == typeof(SqlCeLockTimeoutException))
+                // Only a SQL Server lock timeout (error 1222) counts as a lock conflict. Any other
+                // command failure is reported as an Error.
+                SqlException sqlException = e.GetBaseException() as SqlException;
+                if (sqlException != null && sqlException.Number == 1222)
                 {
                     LockState = LockState.Failed;   //Record will not be locked by us
                     FailReason = LockFail.LockConflict;
@@ -541,7 +542,7 @@ namespace SOLVOVIO.Model
 
                 LockState = LockState.Locked;
             }
-            catch (EntityCommandExecutionException e)
+            catch (Exception e) when (e is EntityCommandExecutionException || e.GetBaseException() is SqlCeException)
             {
                 if (e.GetBaseException().GetType() == typeof(SqlCeLockTimeoutException))
                 {
