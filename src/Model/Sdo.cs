@@ -117,7 +117,16 @@ namespace SOLVOVIO.Model
             if (_sdoInstance == null)
             {
                 _sdoInstance = new Sdo();
-                _sdoInstance.Connect(userName, password);
+                try
+                {
+                    _sdoInstance.Connect(userName, password);
+                }
+                catch
+                {
+                    _refCount--;
+                    _sdoInstance = null;
+                    throw;
+                }
                 if (!Connected)
                 {
                     // On a failed logon the instance is disposed and the count lowered here, so
@@ -718,6 +727,7 @@ namespace SOLVOVIO.Model
         {
             // Get last invoice number
             var b = (ControlData) _oWs.CreateObject("ControlData");
+            b.Read(1);
             var d = (InvoiceRecord) _oWs.CreateObject("InvoiceRecord");
             // Starts from the last invoice number in the control data plus 1. The loop below moves
             // up while that number is already taken. For example, with LAST_INVOICE at 100 and
