@@ -123,6 +123,7 @@ namespace SOLVOVIO.Model
                     if (sdoRecord.Update())
                     {
                         blnStatus = true;
+                        ReadStatus = SdoReadStatus.ReadFromSage;
                         ClearEditStatus();
                     }
                     else
