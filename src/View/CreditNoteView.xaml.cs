@@ -431,6 +431,9 @@ namespace SOLVOVIO.View
             // separator-free path.
             if (!DateTime.TryParse(strinput, out input))
             {
+                // Partly typed input is left as it is until eight characters are present.
+                if (strinput.Length > 0 && strinput.Length < 8)
+                    return;
                 try
                 {
                     // The first two digits become the day and the next two the month; for example
@@ -443,8 +446,8 @@ namespace SOLVOVIO.View
                 }
                 catch (Exception)
                 {
-                    // Text shorter than eight characters, non-digits or an out-of-range day or
-                    // month all end here and clear the date, including partly typed input.
+                    // Empty text, non-digits or an out-of-range day or month all end here and
+                    // clear the date.
                     picker.SelectedDate = null;
                 }
 

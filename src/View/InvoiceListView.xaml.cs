@@ -66,7 +66,9 @@ namespace SOLVOVIO.View
 
 			// Text DateTime can parse is left to the picker. Otherwise digits are read as day
 			// (first two), month (next two), year (next four); characters after the eighth are
-			// ignored.
+			// ignored. Partly typed input is left as it is until eight characters are present.
+			if (inputText.Length > 0 && inputText.Length < 8)
+				return;
 			if (!DateTime.TryParse(inputText, out outTime))
 				try
 				{
@@ -80,7 +82,7 @@ namespace SOLVOVIO.View
 				}
 				catch (Exception)
 				{
-					// Text too short, not numeric, or out of range clears the selection.
+					// Empty text, non-digits or an out-of-range day or month clear the selection.
 					datePicker.SelectedDate = null;
 				}
 		}

@@ -197,8 +197,11 @@ namespace SOLVOVIO.View
                 return;
             }
 
-            // Text shorter than eight characters, non-digits, or an impossible day or month
-            // throws, which clears the selected date.
+            // Partly typed input is left as it is until eight characters are present.
+            if (strValue.Length > 0 && strValue.Length < 8)
+                return;
+            // Empty text, non-digits, or an impossible day or month throws, which clears the
+            // selected date.
             try
             {
                 var strDay = strValue.Substring(2, 2);

@@ -180,7 +180,10 @@ namespace SOLVOVIO.View
             var txtDate = (e.OriginalSource as TextBox).Text;
 
             // Text that does not parse normally is read as eight digits, day then month then year:
-            // characters 0-1 are the day, 2-3 the month and 4-7 the year.
+            // characters 0-1 are the day, 2-3 the month and 4-7 the year. Partly typed input is
+            // left as it is until eight characters are present.
+            if (txtDate.Length > 0 && txtDate.Length < 8)
+                return;
             if (!DateTime.TryParse(txtDate, out d))
             {
                 try
@@ -199,7 +202,7 @@ namespace SOLVOVIO.View
                 }
                  catch (Exception)
                 {
-                    // Shorter text or an impossible date throws. The picker is then cleared and
+                    // Empty text or an impossible date throws. The picker is then cleared and
                     // RB50SystemDate keeps its last value.
                     dp.SelectedDate = null;
                 }
