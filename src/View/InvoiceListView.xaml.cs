@@ -157,6 +157,7 @@ namespace SOLVOVIO.View
 		{
 			var c = GetCell(HeldInvoicesGrid, e.Row, 2);
 			var c2 = GetCell(HeldInvoicesGrid, e.Row, 14);
+			if (c == null || c2 == null) return;
 			var cell = c2.ToString();
 			// A cell's ToString gives its type name followed by its content; stripping the prefix
 			// leaves the displayed text compared below.
@@ -183,6 +184,7 @@ namespace SOLVOVIO.View
 		private void AlterRowPending(DataGridRowEventArgs e)
 		{
 			var c = GetCell(PendingInvoicesGrid, e.Row, 13);
+			if (c == null) return;
 			var cell = c.ToString();
 			cell = cell.Replace("System.Windows.Controls.DataGridCell: ", "");
 			try
