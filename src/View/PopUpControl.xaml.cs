@@ -124,7 +124,7 @@ namespace SOLVOVIO.View
             }
         }
 
-        private static EventHandler canExecuteChangedHandler;
+        private EventHandler canExecuteChangedHandler;
         #endregion "Command" Property
 
         protected void OnValueChanged()
