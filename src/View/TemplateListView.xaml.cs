@@ -148,6 +148,7 @@ namespace SOLVOVIO.View
             if (cell2 == null) return;
 
             DataGridCell cell = GetCell(TemplateMstsDataGrid, e.Row, 4);
+            if (cell == null) return;
             string stringCheck = cell2.ToString();
             string stringDate = cell.ToString();
 
