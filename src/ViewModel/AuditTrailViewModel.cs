@@ -130,7 +130,7 @@ namespace SOLVOVIO.ViewModel
 
         private bool DiscardCmdCanExecute(object obj)
         {
-            if (_templateAuditTrail == null)
+            if (_templateAuditTrail == null || _context == null)
                 return false;
             // Discard is enabled only while the entity is tracked as Modified or Added.
             return (_context.Entry(_templateAuditTrail).State == EntityState.Modified || _context.Entry(_templateAuditTrail).State == EntityState.Added);
