@@ -33,7 +33,7 @@ namespace SOLVOVIO.ViewModel
         /// </summary>
         internal static readonly AutoTextField[] AutoTextFields =
         { 
-          new AutoTextField { Text = "<ThisInvoiceNo>", Method = GetThisInvoiceNo, FormatText = "XXXXXXXXXX" },
+          new AutoTextField { Text = "<ThisInvoiceNo>", Method = GetThisInvoiceNo, FormatText = "##########" },
           new AutoTextField { Text = "<MONTH>", Method = ConvertStdDateField, FormatText = "MMMM" },
           new AutoTextField { Text = "<MONTH+1>",Method = ConvertMonthIncField, FormatText="MMMM",Inc=1 },
           new AutoTextField { Text = "<MONTH+2>",Method = ConvertMonthIncField, FormatText="MMMM",Inc=2 },

@@ -49,6 +49,17 @@ namespace SOLVOVIO.Tests
         }
 
         [Fact]
+        public void TheInvoiceNumberTagShowsWhichInvoiceOfTheTemplateThisIs()
+        {
+            var template = Template();
+            template.TemplateDtls.First().DESCRIPTION = "Visit <ThisInvoiceNo> of 12";
+
+            var invoice = InvoiceViewModel.CreateNew(template, new DateTime(2024, 3, 1), 3, TestDb.Create());
+
+            Assert.Equal("Visit 3 of 12", invoice.InvoiceMst.PostedInvoiceDtls.Last().DESCRIPTION);
+        }
+
+        [Fact]
         public void ATemplateThatNeedsAPurchaseOrderGetsAMessageLineForItsPeriod()
         {
             var template = Template();
