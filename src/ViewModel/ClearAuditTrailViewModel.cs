@@ -68,25 +68,28 @@ namespace SOLVOVIO.ViewModel
                 {
                     try
                     {
-                        // First throws once no row matches, which ends the loop through the catch;
-                        // the null check never fires.
+                        // FirstOrDefault gives null once no row matches, which ends the loop.
                         var vm = (from vm1 in context.TemplateAuditTrails
                                   where vm1.DATE_CHANGE_MADE < this._clearToDate
-                                  select vm1).First();
+                                  select vm1).FirstOrDefault();
                         if (vm == null) { loop = false; }
                         else
                         {
-                            i++;
                             context.TemplateAuditTrails.Remove(vm);
                             // Saving per row means a failure part way keeps the rows already
                             // removed.
                             context.SaveChanges();
+                            i++;
                             i_pr.Progress = i_pr.Progress + ((double)90 / count);
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
                         loop = false;
+                        ViewController.OnChangedTemplateAuditTrail();
+                        i_pr.Close();
+                        MessageBox.Show("Clear Audit Trail stopped after " + i + " rows cleared: " + ex.Message, "Clear Audit Trail", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
                     }
                 }
                 ViewController.OnChangedTemplateAuditTrail();
