@@ -177,7 +177,11 @@ namespace SOLVOVIO.ViewModel
 
             // The chosen name must be a property of SdoSalesRecord.
             PropertyInfo property = customer.GetType().GetProperty(CustomerSearchFieldName);
-            string val = property.GetValue(customer, null).ToString();
+            object rawVal = property.GetValue(customer, null);
+            // A null field value never counts as a match.
+            if (rawVal == null)
+                return false;
+            string val = rawVal.ToString();
             // Exact mode is a case-sensitive whole-value comparison. Otherwise the search text is
             // used as a case-insensitive regular expression that may match anywhere, so "ab"
             // matches "Slab Ltd".
@@ -187,8 +191,7 @@ namespace SOLVOVIO.ViewModel
             }
             else
             {
-                Match m = Regex.Match(val, CustomerSearchText, RegexOptions.IgnoreCase);
-                return m.Success;
+                return SearchTextMatches(val);
             }
 
         }
@@ -209,13 +212,24 @@ namespace SOLVOVIO.ViewModel
                 }
                 else
                 {
-                    Match m = Regex.Match(sval, CustomerSearchText, RegexOptions.IgnoreCase);
-                    found = m.Success;
+                    found = SearchTextMatches(sval);
                 }
                 if (found)
                     break;
             }
             return found;
+        }
+        private bool SearchTextMatches(string val)
+        {
+            try
+            {
+                return Regex.Match(val, CustomerSearchText, RegexOptions.IgnoreCase).Success;
+            }
+            catch (ArgumentException)
+            {
+                // Search text that is not a valid pattern matches nothing.
+                return false;
+            }
         }
         private bool FilterCustomerACandName (object record)
         {           
