@@ -171,8 +171,8 @@ namespace SOLVOVIO.ViewModel
             get
             {
                 // Memo state: 0 not loaded, 1 loaded or saved, 2 edited and unsaved. New records
-                // re-read the memo on every get.
-                if (_memoState == 0 || IsNew)
+                // re-read the memo on every get until it is edited.
+                if (_memoState == 0 || (IsNew && _memoState != 2))
                 {
                     _memoText = SdoSalesRecord.GetMemo();
                     _memoState = 1;
@@ -253,6 +253,9 @@ namespace SOLVOVIO.ViewModel
                     if (_recordLock.LockState != LockState.Locked)                        
                     {
                         _recordLock.ShowUserMessage();
+                        // The form stays on the old account, so its lock is taken again.
+                        if (!string.IsNullOrEmpty(_accountRef))
+                            _recordLock = DbLock.GetLock(LockEntity.Customer, AccountRefHash(_accountRef), EntityAction.Edit);
                            // The deferred notification lets the bound control fall back to the old
                            // value after this setter returns.
                            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
@@ -648,7 +651,7 @@ namespace SOLVOVIO.ViewModel
                     }
                     foreach (var custPriceUpd in _CustomerPriceUpdates)
                     {
-                        if (custPriceUpd.Account_REF == _accountRef)
+                        if (custPriceUpd.Account_REF == SdoSalesRecord.AccountRef)
                         {
                             _intPriceRecord = custPriceUpd.Id;
                             break;
@@ -686,7 +689,7 @@ namespace SOLVOVIO.ViewModel
                     {
                         // A new row links the code to this account when none was found.
                         _NewCustomerPriceRecord = _contextCustomerPrice.CustomerPriceUpdateTypes.Create();
-                        _NewCustomerPriceRecord.Account_REF = _accountRef;
+                        _NewCustomerPriceRecord.Account_REF = SdoSalesRecord.AccountRef;
                         _NewCustomerPriceRecord.PriceUpdateCode = _CustomerPriceUpdatePrecentage;
                         _contextCustomerPrice.CustomerPriceUpdateTypes.Add(_NewCustomerPriceRecord);
                         _contextCustomerPrice.SaveChanges();
