@@ -267,7 +267,9 @@ namespace SOLVOVIO.ViewModel
                 // FilterText is used as a regular expression, not as plain text, so characters
                 // such as '(' or '*' keep their pattern meaning. An empty or null pattern matches
                 // every row.
-                Match m = Regex.Match(filterText, FilterText, RegexOptions.IgnoreCase);
+                Match m;
+                try { m = Regex.Match(filterText, FilterText ?? string.Empty, RegexOptions.IgnoreCase); }
+                catch (ArgumentException) { m = Regex.Match(filterText, Regex.Escape(FilterText), RegexOptions.IgnoreCase); }
                 result = (m.Success);
                 // A row is kept as soon as any one property matches, so later properties are not
                 // read.
