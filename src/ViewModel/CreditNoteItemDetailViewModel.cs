@@ -224,9 +224,10 @@ namespace SOLVOVIO.ViewModel
                     {
                         // The cache stores tax codes with a "T" prefix. The lookup reads the code
                         // back through TaxCode, so it must run after this assignment. A missing
-                        // record would throw here, unlike in the TaxCode setter.
+                        // record leaves the rate as it is.
                         this._invoiceDtl.TAX_CODE = "T" + _stockRecord.TaxCode;
-                        this.TaxRate = Sdo.Instance.GetTaxCodeRecordFromCache(TaxCode).Rate;
+                        SdoTaxCode taxCodeRecord = Sdo.Instance.GetTaxCodeRecordFromCache(TaxCode);
+                        if (taxCodeRecord != null) this.TaxRate = taxCodeRecord.Rate;
                     }
                     if (_stockRecord.ReadStatus != SdoReadStatus.New)
                         this.DepartmentNumber = _stockRecord.DeptNumber;

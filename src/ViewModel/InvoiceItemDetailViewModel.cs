@@ -222,7 +222,8 @@ namespace SOLVOVIO.ViewModel
             // The tax code key is the stock record's tax code prefixed with T. The rate comes from
             // that cached tax code.
             _invoiceDtl.TAX_CODE = "T" + _stockRecord.TaxCode;
-            TaxRate = Sdo.Instance.GetTaxCodeRecordFromCache(TaxCode).Rate;
+            SdoTaxCode taxCodeRecord = Sdo.Instance.GetTaxCodeRecordFromCache(TaxCode);
+            if (taxCodeRecord != null) TaxRate = taxCodeRecord.Rate;
             
           }
           if (_stockRecord.ReadStatus != SdoReadStatus.New)  DepartmentNumber = _stockRecord.DeptNumber;

@@ -365,9 +365,10 @@ namespace SOLVOVIO.ViewModel
                     if (!OverrideTaxCode)
                     {
                         // The record's tax code is prefixed with "T" to match the tax code cache
-                        // keys. If that lookup returns null, reading Rate throws.
+                        // keys. If that lookup returns null, the rate is left as it is.
                         _templateDtl.TAX_CODE = "T" + _stockRecord.TaxCode;
-                        TaxRate = Sdo.Instance.GetTaxCodeRecordFromCache(TaxCode).Rate;
+                        SdoTaxCode taxCodeRecord = Sdo.Instance.GetTaxCodeRecordFromCache(TaxCode);
+                        if (taxCodeRecord != null) TaxRate = taxCodeRecord.Rate;
                     }
                     if (_stockRecord.ReadStatus != SdoReadStatus.New) DepartmentNumber = _stockRecord.DeptNumber;
                     _templateDtl.QUANTITY = 1;
