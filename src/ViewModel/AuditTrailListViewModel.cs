@@ -605,7 +605,7 @@ namespace SOLVOVIO.ViewModel
         /// </summary>
         private void RefreshCmdExecuted(object param)
         {
-            this._AuditTrailsView.CurrentChanged -= AuditTrailsViewOnCurrentChanged;
+            if (this._AuditTrailsView != null) this._AuditTrailsView.CurrentChanged -= AuditTrailsViewOnCurrentChanged;
             ResetView();
             this._AuditTrailsView = null;
             OnPropertyChanged("AuditTrailsView");

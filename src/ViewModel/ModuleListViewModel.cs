@@ -467,7 +467,7 @@ namespace SOLVOVIO.ViewModel
         /// </summary>
         void RefreshCmdExecuted(object param)
         {
-            _ModulesView.CurrentChanged -= ModulesViewOnCurrentChanged;
+            if (_ModulesView != null) _ModulesView.CurrentChanged -= ModulesViewOnCurrentChanged;
             _Modules = null;
             _ModulesView = null;
             OnPropertyChanged("ModulesView");

@@ -390,7 +390,7 @@ namespace SOLVOVIO.ViewModel
         {
             // The handler is removed before the view is dropped, so the old view cannot change the
             // saved sort or position. The getter attaches it to the new view.
-            _PriceUpdatePercentagesView.CurrentChanged -= PriceUpdatePercentagesViewOnCurrentChanged;
+            if (_PriceUpdatePercentagesView != null) _PriceUpdatePercentagesView.CurrentChanged -= PriceUpdatePercentagesViewOnCurrentChanged;
             _PriceUpdatePercentages = null;
             _PriceUpdatePercentagesView = null;
             OnPropertyChanged(@"PriceUpdatePercentagesView");
