@@ -66,10 +66,10 @@ namespace SOLVOVIO.ViewModel
             {
                 // Get first and the last template number from TemplateMst table
                 StartTempId = db.TemplateMsts.OrderBy(tm => tm.TempNumber).
-                    Select(tm => tm.TempNumber).First();
+                    Select(tm => tm.TempNumber).FirstOrDefault();
 
                 EndTempId = db.TemplateMsts.OrderByDescending(tm => tm.TempNumber).
-                    Select(tm => tm.TempNumber).First();
+                    Select(tm => tm.TempNumber).FirstOrDefault();
             }
         }
         #endregion
