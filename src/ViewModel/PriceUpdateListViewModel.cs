@@ -149,16 +149,15 @@ namespace SOLVOVIO.ViewModel
             if (PendingOnly && (update.updateappliedtotemplate)) return false;
             if (string.IsNullOrEmpty(SearchText)) return true;
 
-            // SearchText is used as a regular expression, so characters such as '(' or '*' carry
-            // pattern meaning, and an invalid pattern throws while filtering. A null property
-            // value also throws on ToString.
+            // SearchText is escaped before matching, so characters such as '(' or '*' match
+            // literally. A null property value is read as an empty string.
             foreach (var filterField in 
                     (from field in searchFields
                      where !string.IsNullOrEmpty(field)
                      select update.GetType().GetProperty(field)
-                            into pi select pi.GetValue(update, null).ToString()
+                            into pi select Convert.ToString(pi.GetValue(update, null))
                        )
-                        .Select(filterField => Regex.Match(filterField, SearchText, RegexOptions.IgnoreCase)))
+                        .Select(filterField => Regex.Match(filterField, Regex.Escape(SearchText), RegexOptions.IgnoreCase)))
             {
                 matched = filterField.Success;
                 if (matched)
