@@ -172,8 +172,9 @@ namespace SOLVOVIO.ViewModel
                 Logger.ErrorException("Error saving PriceUpdate records in ConfirmUpdateCmdExecuted", ex);
                 MessageBox.Show("Error generating price update records", "Confirm Update",
                                  MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
             }
-            // The staging table is cleared even when saving fails, so those proposals are lost.
+            // The staging table is cleared only once saving succeeds, so failed proposals are kept.
             // Both fields are reset so a reopened screen reloads them.
             RemoveAllUpdates();
             _priceUpdateSelectView = null;
