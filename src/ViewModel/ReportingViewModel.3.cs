@@ -171,13 +171,13 @@ namespace SOLVOVIO.ViewModel
                                                 // kept while the amounts are summed.
                                                 tComparisonReport.InvoiceDate1y1 = Convert.ToString(Invoice.INVOICE_DATE);
 
-                                                // The date text is cut to its first 10 characters to
-                                                // drop the time part produced by Convert.ToString.
-                                                // Anything 10 characters or shorter is kept as it
-                                                // is.
+                                                // Date text longer than 10 characters is replaced by
+                                                // the short date, dropping the time part produced by
+                                                // Convert.ToString. Anything 10 characters or shorter
+                                                // is kept as it is.
                                                 if (tComparisonReport.InvoiceDate1y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate1y1 = tComparisonReport.InvoiceDate1y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate1y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue1y1 = tComparisonReport.InvoiceValue1y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -189,7 +189,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate2y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate2y1 = tComparisonReport.InvoiceDate2y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate2y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue2y1 = tComparisonReport.InvoiceValue2y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -201,7 +201,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate3y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate3y1 = tComparisonReport.InvoiceDate3y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate3y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue3y1 = tComparisonReport.InvoiceValue3y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -213,7 +213,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate4y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate4y1 = tComparisonReport.InvoiceDate4y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate4y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue4y1 = tComparisonReport.InvoiceValue4y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -225,7 +225,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate5y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate5y1 = tComparisonReport.InvoiceDate5y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate5y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue5y1 = tComparisonReport.InvoiceValue5y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -237,7 +237,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate6y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate6y1 = tComparisonReport.InvoiceDate6y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate6y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue6y1 = tComparisonReport.InvoiceValue6y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -249,7 +249,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate7y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate7y1 = tComparisonReport.InvoiceDate7y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate7y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue7y1 = tComparisonReport.InvoiceValue7y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -261,7 +261,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate8y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate8y1 = tComparisonReport.InvoiceDate8y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate8y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue8y1 = tComparisonReport.InvoiceValue8y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -273,7 +273,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate9y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate9y1 = tComparisonReport.InvoiceDate9y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate9y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue9y1 = tComparisonReport.InvoiceValue9y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -285,7 +285,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate10y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate10y1 = tComparisonReport.InvoiceDate10y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate10y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue10y1 = tComparisonReport.InvoiceValue10y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -297,7 +297,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate11y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate11y1 = tComparisonReport.InvoiceDate11y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate11y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue11y1 = tComparisonReport.InvoiceValue11y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -309,7 +309,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate12y1.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate12y1 = tComparisonReport.InvoiceDate12y1.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate12y1 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue12y1 = tComparisonReport.InvoiceValue12y1 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -331,7 +331,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate1y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate1y2 = tComparisonReport.InvoiceDate1y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate1y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue1y2 = tComparisonReport.InvoiceValue1y2 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -343,7 +343,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate2y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate2y2 = tComparisonReport.InvoiceDate2y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate2y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue2y2 = tComparisonReport.InvoiceValue2y2 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -355,7 +355,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate3y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate3y2 = tComparisonReport.InvoiceDate3y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate3y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue3y2 = tComparisonReport.InvoiceValue3y2 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -366,7 +366,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate4y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate4y2 = tComparisonReport.InvoiceDate4y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate4y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue4y2 = tComparisonReport.InvoiceValue4y2 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -377,7 +377,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate5y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate5y2 = tComparisonReport.InvoiceDate5y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate5y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue5y2 = tComparisonReport.InvoiceValue5y2 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -388,7 +388,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate6y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate6y2 = tComparisonReport.InvoiceDate6y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate6y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue6y2 = tComparisonReport.InvoiceValue6y2 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -399,7 +399,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate7y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate7y2 = tComparisonReport.InvoiceDate7y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate7y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.TotalYears = tComparisonReport.TotalYears + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -411,7 +411,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate8y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate8y2 = tComparisonReport.InvoiceDate8y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate8y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue8y2 = tComparisonReport.InvoiceValue8y2 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -422,7 +422,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate9y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate9y2 = tComparisonReport.InvoiceDate9y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate9y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue9y2 = tComparisonReport.InvoiceValue9y2 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -433,7 +433,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate10y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate10y2 = tComparisonReport.InvoiceDate10y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate10y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue10y2 = tComparisonReport.InvoiceValue10y2 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -444,7 +444,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate11y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate11y2 = tComparisonReport.InvoiceDate11y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate11y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue11y2 = tComparisonReport.InvoiceValue11y2 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -456,7 +456,7 @@ namespace SOLVOVIO.ViewModel
 
                                                 if (tComparisonReport.InvoiceDate12y2.Length > 10)
                                                 {
-                                                    tComparisonReport.InvoiceDate12y2 = tComparisonReport.InvoiceDate12y2.Substring(0, 10);
+                                                    tComparisonReport.InvoiceDate12y2 = idate.ToShortDateString();
                                                 }
 
                                                 tComparisonReport.InvoiceValue12y2 = tComparisonReport.InvoiceValue12y2 + Convert.ToDouble(InvoiceLine.NET_AMOUNT);
@@ -560,63 +560,63 @@ namespace SOLVOVIO.ViewModel
                                 }
                             }
 
-                            // The exception date report compares the stored month date strings, as
-                            // truncated above. A month with no counted invoice in either year
+                            // The exception date report compares the day and month of the stored
+                            // month date strings. A month with no counted invoice in either year
                             // keeps whatever the object started with on both sides.
                             if (ReportFileName == "SOLVOVIO.Reports.YearByYearExceptionReportInvoiceDate.rdlc")
                             {
                                 ValueChanged = false;
 
                                 //check the values
-                                if (tComparisonReport.InvoiceDate1y1 != tComparisonReport.InvoiceDate1y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate1y1, tComparisonReport.InvoiceDate1y2))
                                 {
                                     ValueChanged = true;
                                 }
 
-                                if (tComparisonReport.InvoiceDate2y1 != tComparisonReport.InvoiceDate2y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate2y1, tComparisonReport.InvoiceDate2y2))
                                 {
                                     ValueChanged = true;
                                 }
 
-                                if (tComparisonReport.InvoiceDate3y1 != tComparisonReport.InvoiceDate3y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate3y1, tComparisonReport.InvoiceDate3y2))
                                 {
                                     ValueChanged = true;
                                 }
 
-                                if (tComparisonReport.InvoiceDate4y1 != tComparisonReport.InvoiceDate4y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate4y1, tComparisonReport.InvoiceDate4y2))
                                 {
                                     ValueChanged = true;
                                 }
 
-                                if (tComparisonReport.InvoiceDate5y1 != tComparisonReport.InvoiceDate5y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate5y1, tComparisonReport.InvoiceDate5y2))
                                 {
                                     ValueChanged = true;
                                 }
-                                if (tComparisonReport.InvoiceDate6y1 != tComparisonReport.InvoiceDate6y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate6y1, tComparisonReport.InvoiceDate6y2))
                                 {
                                     ValueChanged = true;
                                 }
-                                if (tComparisonReport.InvoiceDate7y1 != tComparisonReport.InvoiceDate7y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate7y1, tComparisonReport.InvoiceDate7y2))
                                 {
                                     ValueChanged = true;
                                 }
-                                if (tComparisonReport.InvoiceDate8y1 != tComparisonReport.InvoiceDate8y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate8y1, tComparisonReport.InvoiceDate8y2))
                                 {
                                     ValueChanged = true;
                                 }
-                                if (tComparisonReport.InvoiceDate9y1 != tComparisonReport.InvoiceDate9y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate9y1, tComparisonReport.InvoiceDate9y2))
                                 {
                                     ValueChanged = true;
                                 }
-                                if (tComparisonReport.InvoiceDate10y1 != tComparisonReport.InvoiceDate10y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate10y1, tComparisonReport.InvoiceDate10y2))
                                 {
                                     ValueChanged = true;
                                 }
-                                if (tComparisonReport.InvoiceDate11y1 != tComparisonReport.InvoiceDate11y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate11y1, tComparisonReport.InvoiceDate11y2))
                                 {
                                     ValueChanged = true;
                                 }
-                                if (tComparisonReport.InvoiceDate12y1 != tComparisonReport.InvoiceDate12y2)
+                                if (MonthDatesDiffer(tComparisonReport.InvoiceDate12y1, tComparisonReport.InvoiceDate12y2))
                                 {
                                     ValueChanged = true;
                                 }
@@ -639,6 +639,16 @@ namespace SOLVOVIO.ViewModel
                 // reading is finished.
                 vm.Close();
             }
+        }
+
+        // Compares two month date strings by day and month only; text that does not parse is
+        // compared as it is.
+        private static bool MonthDatesDiffer(string date1, string date2)
+        {
+            DateTime d1, d2;
+            if (DateTime.TryParse(date1, out d1) && DateTime.TryParse(date2, out d2))
+                return d1.Month != d2.Month || d1.Day != d2.Day;
+            return date1 != date2;
         }
     }
 }
