@@ -325,13 +325,15 @@ internal partial class ReportingViewModel
                                     {
                                         newIReport.TransactionType = "Invoice";
                                         // Convert.ToDateTime reads a null date as
-                                        // DateTime.MinValue rather than rejecting it, so a missing
-                                        // PO date feeds a very large or zero day count into the
-                                        // division.
-                                        ts1 = System.Convert.ToDateTime(iMst.PO_END_DATE) - System.Convert.ToDateTime(iMst.PO_START_DATE);
-                                        iCountMonth = ts1.Days;
-                                        iCountMonth = System.Math.Round((iCountMonth / 365.0) * 12, 0, MidpointRounding.AwayFromZero);
-                                        newIReport.MonthlyValue = System.Convert.ToDouble(iDtl.NET_AMOUNT / iCountMonth);
+                                        // DateTime.MinValue rather than rejecting it, so the PO
+                                        // period is used only when both PO dates are set.
+                                        if (iMst.PO_START_DATE != null && iMst.PO_END_DATE != null)
+                                        {
+                                            ts1 = System.Convert.ToDateTime(iMst.PO_END_DATE) - System.Convert.ToDateTime(iMst.PO_START_DATE);
+                                            iCountMonth = ts1.Days;
+                                            iCountMonth = System.Math.Round((iCountMonth / 365.0) * 12, 0, MidpointRounding.AwayFromZero);
+                                            newIReport.MonthlyValue = System.Convert.ToDouble(iDtl.NET_AMOUNT / iCountMonth);
+                                        }
                                     }
                                     catch
                                     {
