@@ -326,7 +326,7 @@ namespace SOLVOVIO.ViewModel
         {
             get
             {
-                CompanyFileInfo cfi = (CompanyFileInfo)CompanyList.CurrentItem;
+                CompanyFileInfo cfi = (CompanyFileInfo)CompanyList?.CurrentItem;
                 return cfi == null ? "" : cfi.Name;
             }
         }
