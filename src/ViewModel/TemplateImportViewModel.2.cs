@@ -26,9 +26,9 @@ namespace SOLVOVIO.ViewModel
             int iMax = 0;
             bool bQuantityNot0;
             System.Windows.MessageBoxResult Result;
-            // ProductNumber records invoice numbers seen in the CreditInvoiceNo column, indexed by
-            // the number itself (0 to 99998).
-            int[] ProductNumber = new int[99999];
+            // ProductNumber records invoice numbers seen in the InvoiceOrCreditNoteNumber column,
+            // indexed by the number itself (1 to 999999).
+            int[] ProductNumber = new int[1000000];
             decimal OutValueDec;
             // The first answer sets the bInvoiceImport field. It turns on the invoice number and
             // date mappings and the per-row template name match.
@@ -1127,8 +1127,8 @@ namespace SOLVOVIO.ViewModel
             {
                 if (OutValue > iMax) { iMax = OutValue; }
             }
-            // The PO end date mapping is required only when bKPRegistered is set. An empty mapping
-            // is also excused for backorder imports, but a null one is not.
+            // The PO end date mapping is required only when bKPRegistered is set. An empty or null
+            // mapping is also excused for backorder imports.
             if (!int.TryParse(TemplateImport.PO_END_DATE, out OutValue))
             {
                 if (TemplateImport.PO_END_DATE == "")
@@ -1149,7 +1149,7 @@ namespace SOLVOVIO.ViewModel
                 {
                     if (TemplateImport.PO_END_DATE == null)
                     {
-                        if (bKPRegistered)
+                        if (bKPRegistered && !bBackOrderImport)
                         {
                             _ValidationList.Add(new ValidationError { ImportRow = "0", ImportColumn = "0", ImportError = "PO End Date Location must be supplied" });
                             bHaveErrors = true;
@@ -1456,6 +1456,15 @@ namespace SOLVOVIO.ViewModel
             {
                 if (OutValue > iMax) { iMax = OutValue; }
             }
+            // Mappings that are checked only in the row loop still count toward iMax.
+            if (int.TryParse(TemplateImport.DESCRIPTION, out OutValue) && OutValue > iMax) { iMax = OutValue; }
+            if (int.TryParse(TemplateImport.MODULE, out OutValue) && OutValue > iMax) { iMax = OutValue; }
+            if (int.TryParse(TemplateImport.CONTACT_NAME, out OutValue) && OutValue > iMax) { iMax = OutValue; }
+            if (int.TryParse(TemplateImport.TERMINATION_DATE, out OutValue) && OutValue > iMax) { iMax = OutValue; }
+            if (int.TryParse(TemplateImport.TERMINATION_REASON, out OutValue) && OutValue > iMax) { iMax = OutValue; }
+            if (int.TryParse(TemplateImport.LastPriceUpdateDate, out OutValue) && OutValue > iMax) { iMax = OutValue; }
+            if (int.TryParse(TemplateImport.PartofFullCredit, out OutValue) && OutValue > iMax) { iMax = OutValue; }
+            if (int.TryParse(TemplateImport.CreditInvoiceNo, out OutValue) && OutValue > iMax) { iMax = OutValue; }
             // check number of columns in file correnponds to highest position in mapping file
             long lLine;
             string strLine;
@@ -1561,7 +1570,7 @@ namespace SOLVOVIO.ViewModel
                                 break;
                         }
                     }
-                    // The invoice-to-credit number is recorded only on invoice history imports.
+                    // The invoice-to-credit number is checked as numeric only on invoice history imports.
                     if (bInvoiceImport)
                     {
                         if (int.TryParse(TemplateImport.CreditInvoiceNo, out OutValue))
@@ -1573,15 +1582,9 @@ namespace SOLVOVIO.ViewModel
                                 if (sColumns[Convert.ToInt32(TemplateImport.CreditInvoiceNo) - 1] == "") { }
                                 else
                                 {
-                                    // The invoice number is used directly as an index into
-                                    // ProductNumber, which has 99999 slots (0 to 99998). A
-                                    // non-numeric value, or a number outside that range, throws
-                                    // here, and the catch below reports it as the numeric error.
+                                    // A non-numeric value throws here, and the catch below
+                                    // reports it as the numeric error.
                                     int i = Convert.ToInt32(sColumns[Convert.ToInt32(TemplateImport.CreditInvoiceNo) - 1]);
-                                    // Marks the invoice number as seen by storing it at its own
-                                    // index. An unused slot holds 0, so ProductNumber[n] == n
-                                    // means n was recorded.
-                                    ProductNumber[i] = i;
                                 }
                             }
                             catch
@@ -1610,11 +1613,11 @@ namespace SOLVOVIO.ViewModel
                                     }
                                     else
                                     {
-                                        int i = Convert.ToInt32(sColumns[Convert.ToInt32(TemplateImport.CreditInvoiceNo) - 1]);
+                                        int i;
                                         // Checks that the invoice number to credit was recorded in
-                                        // ProductNumber. Recording happens only on invoice
-                                        // imports, in the block above.
-                                        if (ProductNumber[i] != i)
+                                        // ProductNumber. Recording happens in the invoice number
+                                        // check, so the invoice must be on an earlier row.
+                                        if (!int.TryParse(sColumns[Convert.ToInt32(TemplateImport.CreditInvoiceNo) - 1], out i) || i < 1 || i >= ProductNumber.Length || ProductNumber[i] != i)
                                         {
                                             _ValidationList.Add(new ValidationError { ImportRow = Convert.ToString(lLine), ImportColumn = TemplateImport.FirstInvoiceDate, ImportError = "Invoice no to credit not found" });
                                             bHaveErrors = true;
@@ -1639,8 +1642,8 @@ namespace SOLVOVIO.ViewModel
                                     }
                                     else
                                     {
-                                        int i = Convert.ToInt32(sColumns[Convert.ToInt32(TemplateImport.CreditInvoiceNo) - 1]);
-                                        if (ProductNumber[i] != i)
+                                        int i;
+                                        if (!int.TryParse(sColumns[Convert.ToInt32(TemplateImport.CreditInvoiceNo) - 1], out i) || i < 1 || i >= ProductNumber.Length || ProductNumber[i] != i)
                                         {
                                             _ValidationList.Add(new ValidationError { ImportRow = Convert.ToString(lLine), ImportColumn = TemplateImport.FirstInvoiceDate, ImportError = "Invoice no to credit not found" });
                                             bHaveErrors = true;
@@ -1826,6 +1829,13 @@ namespace SOLVOVIO.ViewModel
                                     {
                                         _ValidationList.Add(new ValidationError { ImportRow = Convert.ToString(lLine), ImportColumn = TemplateImport.InvoiceOrCreditNoteNumber, ImportError = "Inv No cannot be 0 or negative " });
                                         bHaveErrors = true;
+                                    }
+                                    else
+                                    {
+                                        // Marks the invoice number as seen by storing it at its own
+                                        // index. An unused slot holds 0, so ProductNumber[n] == n
+                                        // means n was recorded.
+                                        ProductNumber[OutValue] = OutValue;
                                     }
                                 }
                             }
@@ -2953,13 +2963,12 @@ namespace SOLVOVIO.ViewModel
                             }
                         }
                     }
-                    if (bInvoiceImport)
+                    if (bInvoiceImport && int.TryParse(TemplateImport.TempName, out OutValue))
                     {
                         // Runs only for invoice history imports. It opens a fresh context for each
                         // row and disposes it at the end of the block.
                         RepeatBillingDB _tempContextforscanning = DbHelper.GetDb();
-                        // TempName is indexed without a mapping check. If TempName is unmapped,
-                        // Convert.ToInt32 of null gives 0, and index -1 throws.
+                        // TempName is indexed only when its mapping is numeric.
                         string matchingTemp = sColumns[Convert.ToInt32(TemplateImport.TempName) - 1];
                         // Where never returns null, so the match rests on Any and Count. Each of
                         // those sends its own query.
