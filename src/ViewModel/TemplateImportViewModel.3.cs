@@ -247,7 +247,7 @@ namespace SOLVOVIO.ViewModel
                                 }
                             }
 
-                            if (maxNoOfPost != null)
+                            if (item.NoOfPosting > maxNoOfPost)
                             {
                                 maxNoOfPost = item.NoOfPosting;
                             }
