@@ -127,10 +127,10 @@ namespace SOLVOVIO.ViewModel
                     // call.
                     _templateMst = workingDb.TemplateMsts.Find(template.TempNumber);
                     _templateMst.PostedInvoiceMsts.Add(postedInv);
-                    // FinalInvoiceDate.Value throws InvalidOperationException when the template
-                    // has no final invoice date; a null NoOfInv is passed as 0.
-                    template.NextInvoiceDate = GetNextInvoiceDate(template.TempNumber,
-                        template.FinalInvoiceDate.Value, template.NoOfInv ?? 0, template.Frequency);
+                    // A template with no final invoice date gets no next invoice date; a null
+                    // NoOfInv is passed as 0.
+                    template.NextInvoiceDate = template.FinalInvoiceDate.HasValue ? GetNextInvoiceDate(template.TempNumber,
+                        template.FinalInvoiceDate.Value, template.NoOfInv ?? 0, template.Frequency) : null;
 
                     // Each field is copied from the untracked template onto the tracked entity so
                     // the single SaveChanges after both loops writes it.
@@ -152,6 +152,8 @@ namespace SOLVOVIO.ViewModel
         {
             //get registered address for this sales ledger account
             GetSalesRecord();
+            if (_salesRecord == null)
+                return;
 
             //copy ledger name and registered address to the template...
             CopyNameandAddress();
