@@ -402,6 +402,7 @@ namespace SOLVOVIO.ViewModel
         {
             TemplateImport entity;
              using (var db = DbHelper.GetDb())
+            using (var transaction = db.Database.BeginTransaction())
             {
 
 
@@ -424,6 +425,7 @@ namespace SOLVOVIO.ViewModel
                 entity.ImportTemplateID = "Template1";
                 db.TemplateImports.Add(entity);
                 db.SaveChanges();
+                transaction.Commit();
             }
 
         }
