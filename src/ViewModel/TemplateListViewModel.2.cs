@@ -441,7 +441,6 @@ namespace SOLVOVIO.ViewModel
                                   //exclude expired
                                   && tm.PO_END_DATE > DateTime.Today
 
-                                 && tm.PO_END_DATE <= DateTime.Today
                                     && tm.PO_END_DATE > ThisContractStartDate
                                  select tm));
                             }
@@ -609,7 +608,6 @@ namespace SOLVOVIO.ViewModel
                                   //exclude expired
                                   && tm.PO_END_DATE > DateTime.Today
 
-                                   && tm.PO_END_DATE <= DateTime.Today
                                     && tm.PO_END_DATE > ThisContractStartDate
                                  select tm));
                             }
@@ -757,7 +755,6 @@ namespace SOLVOVIO.ViewModel
                                    //exclude expired
                                    && tm.PO_END_DATE > DateTime.Today
 
-                                   && tm.PO_END_DATE <= DateTime.Today
                                     && tm.PO_END_DATE > ThisContractStartDate
                                  select tm));
                             }
@@ -920,7 +917,6 @@ namespace SOLVOVIO.ViewModel
                                  where tm.PO_REQUIRED == true
                                  && tm.PO_END_DATE > DateTime.Today
                                  && tm.Held == true
-                                 && tm.PO_END_DATE <= DateTime.Today
                                  && tm.PO_END_DATE > ThisContractStartDate
                                  && tm.PO_END_DATE < ThisContractEndDate
                                  select tm));
@@ -984,7 +980,6 @@ namespace SOLVOVIO.ViewModel
                                  where tm.Held == false
                                  && tm.TERMINATED == false
                                  && tm.Completed == false
-                                 && tm.Held == true
                                  && tm.PO_END_DATE <= DateTime.Today
 
                                     && (tm.PO_END_DATE > ThisContractStartDate
@@ -1056,7 +1051,6 @@ namespace SOLVOVIO.ViewModel
                                  where tm.PO_REQUIRED == true
                                  && tm.PO_END_DATE > DateTime.Today
                                  && tm.Held == false
-                                 && tm.PO_END_DATE <= DateTime.Today
 
                                     && (tm.PO_END_DATE > ThisContractStartDate
                                     && tm.PO_END_DATE < ThisContractEndDate
@@ -1202,7 +1196,6 @@ namespace SOLVOVIO.ViewModel
                                  && tm.PO_REQUIRED == true
                                  && tm.PO_END_DATE > DateTime.Today
                                  && tm.Held == true
-                                 && tm.PO_END_DATE <= DateTime.Today
 
                                     && (tm.PO_END_DATE > ThisContractStartDate
                                     && tm.PO_END_DATE < ThisContractEndDate
@@ -1275,7 +1268,6 @@ namespace SOLVOVIO.ViewModel
                                   && tm.Held == false
                                   && tm.TERMINATED == false
                                   && tm.Completed == false
-                                  && tm.Held == true
                                   && tm.PO_END_DATE <= DateTime.Today
 
                                     && (tm.PO_END_DATE > ThisContractStartDate
@@ -1385,6 +1377,9 @@ namespace SOLVOVIO.ViewModel
                         else
                         {
                             //dont limit to contract dates
+                            _templates = new ObservableCollection<TemplateMst>
+                                (from tm in db.TemplateMsts.AsNoTracking()
+                                 select tm);
                             //kp&all
                             if (string.IsNullOrEmpty(_singleCustModeAccountRef)
                                 && !_OutstandingOnly
@@ -1396,9 +1391,9 @@ namespace SOLVOVIO.ViewModel
                                 && !_ExcludeTerminated)
                             {
                                 // With the licence mode off, no contract window is applied
-                                // anywhere below. There is no fallback assignment in this branch,
-                                // so when none of these flag combinations matches, _templates
-                                // keeps whatever it held before this read.
+                                // anywhere below. When none of these flag combinations matches,
+                                // the unfiltered list loaded at the start of this branch stays as
+                                // the list.
                                 _templates = new ObservableCollection<TemplateMst>
                                     (from tm in db.TemplateMsts.AsNoTracking()
                                      select tm);
@@ -2100,7 +2095,6 @@ namespace SOLVOVIO.ViewModel
                                  where tm.Held == false
                                  && tm.TERMINATED == false
                                  && tm.Completed == false
-                                 && tm.Held == true
 
                                  select tm));
                             }
@@ -2333,7 +2327,6 @@ namespace SOLVOVIO.ViewModel
                                   && tm.Held == false
                                   && tm.TERMINATED == false
                                   && tm.Completed == false
-                                  && tm.Held == true
 
                                  select tm));
                             }
