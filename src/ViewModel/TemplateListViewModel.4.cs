@@ -123,14 +123,14 @@ namespace SOLVOVIO.ViewModel
                                         if (_ExcludeTerminated == false)
                                             if (POExpiredOnly == false)
                                                 if (ExcludeExpired == false)
-                                                    _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.TERMINATED == _ExcludeTerminated).AsNoTracking());
+                                                    _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly).AsNoTracking());
                                                 else
-                                                    _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.TERMINATED == _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today).AsNoTracking());
+                                                    _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today).AsNoTracking());
                                             else
                                                 if (ExcludeExpired == false)
-                                                    _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.TERMINATED == _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today).AsNoTracking());
+                                                    _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today).AsNoTracking());
                                                 else
-                                                    _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.TERMINATED == _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today).AsNoTracking());
+                                                    _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today).AsNoTracking());
                                         else
                                             if (POExpiredOnly == false)
                                                 if (ExcludeExpired == false)
@@ -186,7 +186,7 @@ namespace SOLVOVIO.ViewModel
                                                 else
                                                     _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.AccountID == _singleCustModeAccountRef && tm.TERMINATED != _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today).AsNoTracking());
                                             else
-                                                if (ExcludeExpired)
+                                                if (ExcludeExpired == false)
                                                     _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.AccountID == _singleCustModeAccountRef && tm.TERMINATED != _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today).AsNoTracking());
                                                 else
                                                     _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.AccountID == _singleCustModeAccountRef && tm.TERMINATED != _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today).AsNoTracking());
@@ -327,14 +327,14 @@ namespace SOLVOVIO.ViewModel
                                     if (_ExcludeTerminated == false)
                                         if (POExpiredOnly == false)
                                             if (ExcludeExpired == false)
-                                                _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.TERMINATED == _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE <= _ContractDateTo && tm.PO_START_DATE >= _ContractDateFrom).AsNoTracking());
+                                                _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.PO_REQUIRED == true && tm.PO_END_DATE <= _ContractDateTo && tm.PO_START_DATE >= _ContractDateFrom).AsNoTracking());
                                             else
-                                                _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.TERMINATED == _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE <= _ContractDateTo && tm.PO_START_DATE >= _ContractDateFrom).AsNoTracking());
+                                                _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE <= _ContractDateTo && tm.PO_START_DATE >= _ContractDateFrom).AsNoTracking());
                                         else
                                             if (ExcludeExpired == false)
-                                                _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.TERMINATED == _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE <= _ContractDateTo && tm.PO_START_DATE >= _ContractDateFrom).AsNoTracking());
+                                                _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE <= _ContractDateTo && tm.PO_START_DATE >= _ContractDateFrom).AsNoTracking());
                                             else
-                                                _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.TERMINATED == _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE <= _ContractDateTo && tm.PO_START_DATE >= _ContractDateFrom).AsNoTracking());
+                                                _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.Completed != _OutstandingOnly && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE <= _ContractDateTo && tm.PO_START_DATE >= _ContractDateFrom).AsNoTracking());
                                     else
                                         if (POExpiredOnly == false)
                                             if (ExcludeExpired == false)
@@ -390,7 +390,7 @@ namespace SOLVOVIO.ViewModel
                                             else
                                                 _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.AccountID == _singleCustModeAccountRef && tm.TERMINATED != _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE <= _ContractDateTo && tm.PO_START_DATE >= _ContractDateFrom).AsNoTracking());
                                         else
-                                            if (ExcludeExpired)
+                                            if (ExcludeExpired == false)
                                                 _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.AccountID == _singleCustModeAccountRef && tm.TERMINATED != _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE <= _ContractDateTo && tm.PO_START_DATE >= _ContractDateFrom).AsNoTracking());
                                             else
                                                 _templates = new ObservableCollection<TemplateMst>(db.TemplateMsts.Where(tm => tm.AccountID == _singleCustModeAccountRef && tm.TERMINATED != _ExcludeTerminated && tm.PO_REQUIRED == true && tm.PO_END_DATE < DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE >= DateTime.Today && tm.PO_REQUIRED == true && tm.PO_END_DATE <= _ContractDateTo && tm.PO_START_DATE >= _ContractDateFrom).AsNoTracking());
