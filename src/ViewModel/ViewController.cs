@@ -105,9 +105,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void EditCustomer(string accountRef,IDbLock dbLock)
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 
 				// Building the view model may load data, so it happens under the wait cursor.
 				var cvm = new CustomerViewModel(accountRef, dbLock);
@@ -121,12 +123,14 @@ namespace SOLVOVIO.ViewModel
 				// until the dialog closes. Otherwise the wait cursor would stay over the open
 				// dialog.
 				UnWaitCursor();
+				waiting = false;
 				// Exceptions thrown while the dialog is open are caught below, because ShowDialog
 				// is inside the try.
 				cv.ShowDialog();
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem starting EditCustomer", e);
 				MessageBox.Show("There was a problem starting Edit Customer. Please refresh and try again.");
 			}
@@ -134,9 +138,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void NewCustomer()
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 // The parameterless constructor is used for a new customer, with no account
                 // reference or lock.
@@ -148,10 +154,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 cv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting NewCustomer", e);
                 MessageBox.Show("There was a problem starting New Customer. Please refresh and try again.");
             }
@@ -163,9 +171,11 @@ namespace SOLVOVIO.ViewModel
 		/// </summary>
 		public static SettingsViewModel ShowSettings()
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 
 				var cvm = new SettingsViewModel();
 				var sw = new SettingsView
@@ -175,12 +185,14 @@ namespace SOLVOVIO.ViewModel
 				};
 
 				UnWaitCursor();
+				waiting = false;
 				sw.ShowDialog();
 
 				return cvm;
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem starting ShowSettings", e);
 				MessageBox.Show("There was a problem starting Show Settings. Please refresh and try again.");
 			}
@@ -194,9 +206,11 @@ namespace SOLVOVIO.ViewModel
 		/// </summary>
 		public static TemplateImportViewModel ShowTemplateImport()
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 
 				var cvm = new TemplateImportViewModel();
 				var tw = new TemplateImportView
@@ -206,12 +220,14 @@ namespace SOLVOVIO.ViewModel
 				};
 
 				UnWaitCursor();
+				waiting = false;
 				tw.ShowDialog();
 
 				return cvm;
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem starting Import templates", e);
 				MessageBox.Show("There was a problem starting Import Templates. Please refresh and try again.");
 			}
@@ -225,9 +241,11 @@ namespace SOLVOVIO.ViewModel
 		/// </summary>
 		public static TemplateViewModel NewTemplate(string accountRef)
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 
 				var vm = TemplateViewModel.NewTemplate(accountRef);
 				var tv = new TemplateView
@@ -237,12 +255,14 @@ namespace SOLVOVIO.ViewModel
         };
 
 				UnWaitCursor();
+				waiting = false;
 				tv.ShowDialog();
 
 				return vm;
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem starting NewTemplate", e);
 				MessageBox.Show("There was a problem starting New Template. Please refresh and try again.");
 			}
@@ -255,9 +275,11 @@ namespace SOLVOVIO.ViewModel
         /// </summary>
         public static PriceUpdatePercentageViewModel NewPriceUpdatePercentage(string accountref)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 var vm = PriceUpdatePercentageViewModel.NewPriceUpdatePercentage(accountref);
                 var tv = new PriceUpdatePercentageView
@@ -267,12 +289,14 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 tv.ShowDialog();
 
                 return vm;
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting NewPriceUpdate percentage", e);
                 MessageBox.Show("There was a problem starting New Price Update percentage Type. Please refresh and try again.");
             }
@@ -285,9 +309,11 @@ namespace SOLVOVIO.ViewModel
         /// </summary>
         public static ModuleViewModel NewModule(string accountRef)
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 
 				var vm = ModuleViewModel.NewModule(accountRef);
 				var tv = new ModuleView
@@ -297,12 +323,14 @@ namespace SOLVOVIO.ViewModel
         };
 
 				UnWaitCursor();
+				waiting = false;
 				tv.ShowDialog();
 
 				return vm;
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem starting NewModule", e);
 				MessageBox.Show("There was a problem starting New Module. Please refresh and try again.");
 			}
@@ -315,9 +343,11 @@ namespace SOLVOVIO.ViewModel
         /// </summary>
         public static CreditNoteViewModel NewCreditNote(int ThisInvoicePostingNo)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 var cvm = CreditNoteViewModel.CreateNewCredit(ThisInvoicePostingNo);
                 var cv = new CreditNoteView
@@ -327,12 +357,14 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 cv.ShowDialog();
 
                 return cvm;
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting NewCreditNote", e);
                 MessageBox.Show("There was a problem starting New Credit Note. Please refresh and try again.");
             }
@@ -341,9 +373,11 @@ namespace SOLVOVIO.ViewModel
 
         public static CreditNoteViewModel NewCreditNote(int ThisInvoicePostingNo,bool bCreditInFull)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 // bCreditInFull is passed straight through to the factory.
                 var cvm = CreditNoteViewModel.CreateNewCredit(ThisInvoicePostingNo, bCreditInFull);
@@ -354,12 +388,14 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 cv.ShowDialog();
 
                 return cvm;
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting NewCreditNote", e);
                 MessageBox.Show("There was a problem starting New Credit Note. Please refresh and try again.");
             }
@@ -368,9 +404,11 @@ namespace SOLVOVIO.ViewModel
 
         public static CreditNoteViewModel NewCreditNote(int ThisTemplateNumber, string Strtemplate)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 // The literal "template" is passed, whatever Strtemplate holds, so the (int,
                 // string) factory overload is always chosen.
@@ -382,12 +420,14 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 cv.ShowDialog();
 
                 return cvm;
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting NewCreditNote", e);
                 MessageBox.Show("There was a problem starting New Credit Note. Please refresh and try again.");
             }
@@ -400,9 +440,11 @@ namespace SOLVOVIO.ViewModel
         /// </summary>
         public static void EditImportTemplate(TemplateImportViewModel vm)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 var tv = new TemplateImportView
                 {
@@ -411,10 +453,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 tv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem in ImportTemplate", e);
                 MessageBox.Show("There was a problem editing the Import Template. Please refresh and try again.");
             }
@@ -426,9 +470,11 @@ namespace SOLVOVIO.ViewModel
 		/// </summary>
 		public static void ViewTemplate(TemplateReadOnlyViewModel vm)
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 
 				var tv = new TemplateReadOnlyView
 				{
@@ -437,10 +483,12 @@ namespace SOLVOVIO.ViewModel
         };
 
 				UnWaitCursor();
+				waiting = false;
 				tv.ShowDialog();
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem in ViewTemplate", e);
 				MessageBox.Show("There was a problem editing the Template. Please refresh and try again.");
 			}
@@ -449,9 +497,11 @@ namespace SOLVOVIO.ViewModel
 
 		public static void EditTemplate(TemplateViewModel vm)
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 
 				var tv = new TemplateView
 				{
@@ -460,10 +510,12 @@ namespace SOLVOVIO.ViewModel
         };
 
 				UnWaitCursor();
+				waiting = false;
 				tv.ShowDialog();
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem in EditTemplate", e);
 				MessageBox.Show("There was a problem editing the Template. Please refresh and try again.");
 			}
@@ -472,9 +524,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void EditPriceUpdatePercentage(PriceUpdatePercentageViewModel vm)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 var tv = new PriceUpdatePercentageView
                 {
@@ -483,10 +537,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 tv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem in EditPriceUpdatePecentage", e);
                 MessageBox.Show("There was a problem editing the PriceUpdate Percentage. Please refresh and try again.");
             }
@@ -494,9 +550,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void EditModule(ModuleViewModel vm)
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 
 				var tv = new ModuleView
 				{
@@ -505,10 +563,12 @@ namespace SOLVOVIO.ViewModel
         };
 
 				UnWaitCursor();
+				waiting = false;
 				tv.ShowDialog();
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem in EditModule", e);
 				MessageBox.Show("There was a problem editing the Module. Please refresh and try again.");
 			}
@@ -516,9 +576,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void EditTemplateItemDetail(TemplateItemDetailViewModel tid)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 var tv = new TemplateItemDetailView
                 {
@@ -527,10 +589,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 tv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting EditTemplateItemDetail", e);
                 MessageBox.Show("There was a problem starting Edit Template Detail. Please refresh and try again.");
             }
@@ -542,9 +606,11 @@ namespace SOLVOVIO.ViewModel
         /// </summary>
         public static SdoCustomerAddress SelectDeliveryAddress(string accountRef)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 var vm = new AddressListViewModel(accountRef);
                 var sw = new AddressListView
                 {
@@ -552,11 +618,13 @@ namespace SOLVOVIO.ViewModel
                     Owner = Application.Current.MainWindow
                 };
                 UnWaitCursor();
+                waiting = false;
                 var r = sw.ShowDialog();
                 return r == true ? vm.SelectedAddress : null;
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting SelectDeliveryAddress", e);
                 MessageBox.Show("There was a problem starting Select Delivery Address. Please refresh and try again.");
             }
@@ -565,9 +633,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void ViewCustomerAddress(SdoCustomerAddress address)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 var vm = new AddressViewModel(address);
                 var sw = new AddressView
                 {
@@ -575,10 +645,12 @@ namespace SOLVOVIO.ViewModel
                     Owner = Application.Current.MainWindow
                 };
                 UnWaitCursor();
+                waiting = false;
                 sw.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting ViewCustomerAddress", e);
                 MessageBox.Show("There was a problem starting View Customer Address. Please refresh and try again.");
             }
@@ -604,9 +676,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void HoldInvoices(IEnumerable<InvoiceViewModel> invoices)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 // The same HeldViewModel type is used for both holding and unholding a set of
                 // invoices.
                 var vm = new HeldViewModel(invoices);
@@ -616,10 +690,12 @@ namespace SOLVOVIO.ViewModel
                     Owner = Application.Current.MainWindow
                 };
                 UnWaitCursor();
+                waiting = false;
                 hv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting HoldInvoices", e);
                 MessageBox.Show("There was a problem starting Hold Invoices. Please refresh and try again.");
             }
@@ -627,9 +703,11 @@ namespace SOLVOVIO.ViewModel
 
 		public static void HeldReasons()
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 				var vm = new HeldReasonsViewModel();
 				var hr = new HeldReasonsListview
 				{
@@ -637,10 +715,12 @@ namespace SOLVOVIO.ViewModel
 					Owner = Application.Current.MainWindow
 				};
 				UnWaitCursor();
+				waiting = false;
 				hr.ShowDialog();
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem starting Held Reasons", e);
 				MessageBox.Show("There was a problem starting Held Reasons. Please close your eyes and try again.");
 			}
@@ -653,15 +733,19 @@ namespace SOLVOVIO.ViewModel
         /// </summary>
         public static void UnHoldInvoices(IEnumerable<InvoiceViewModel> invoices)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 var vm = new HeldViewModel(invoices);
                 UnWaitCursor();
+                waiting = false;
                 vm.UnHold();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting UnHoldInvoices", e);
                 MessageBox.Show("There was a problem starting UnHold Invoices. Please refresh and try again.");
             }
@@ -669,9 +753,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void EditInvoiceItemDetail(InvoiceItemDetailViewModel iid)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 var tv = new InvoiceItemDetailView
                 {
@@ -680,10 +766,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 tv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting EditInvoiceItemDetail", e);
                 MessageBox.Show("There was a problem starting Edit Invoice Item Detail. Please refresh and try again.");
             }
@@ -691,9 +779,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void EditCreditNoteItemDetail(CreditNoteItemDetailViewModel iid)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 var tv = new CreditNoteItemDetailView
                 {
                     Owner = Application.Current.MainWindow,
@@ -701,10 +791,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 tv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting EditCreditNoteItemDetail", e);
                 MessageBox.Show("There was a problem starting Edit CreditNote Item Detail. Please refresh and try again.");
             }
@@ -713,9 +805,11 @@ namespace SOLVOVIO.ViewModel
         public static void EditInvoice(InvoiceViewModel ivm)
         {
 
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 var tv = new InvoiceView
                 {
@@ -724,10 +818,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 tv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting EditInvoice", e);
                 MessageBox.Show("There was a problem starting Edit Invoice. Please refresh and try again.");
             }
@@ -735,9 +831,11 @@ namespace SOLVOVIO.ViewModel
 
 		public static void ViewInvoice(postedInvoiceViewModel ivm)
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 
 				var tv = new postedInvoiceView
 				{
@@ -746,10 +844,12 @@ namespace SOLVOVIO.ViewModel
 				};
 
 				UnWaitCursor();
+				waiting = false;
 				tv.ShowDialog();
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem starting View Invoice", e);
 				MessageBox.Show("There was a problem starting View Invoice. Please refresh and try again.");
 			}
@@ -757,9 +857,11 @@ namespace SOLVOVIO.ViewModel
 
 		public static void ViewCreditNote(PostedCreditNoteViewModel ivm)
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 
 				var tv = new PostedCreditNoteView
 				{
@@ -768,10 +870,12 @@ namespace SOLVOVIO.ViewModel
 				};
 
 				UnWaitCursor();
+				waiting = false;
 				tv.ShowDialog();
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem starting View cReditNote", e);
 				MessageBox.Show("There was a problem starting View CreditNote. Please refresh and try again.");
 			}
@@ -779,9 +883,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void ViewReport(object reportData, string reportName, string dataSetName)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 // The report window is built and its data loaded under the wait cursor. It is then
                 // shown modally.
@@ -789,10 +895,12 @@ namespace SOLVOVIO.ViewModel
                 rv.PrepareReport(reportData, reportName, dataSetName);
 
                 UnWaitCursor();
+                waiting = false;
                 rv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting ViewReport", e);
                 MessageBox.Show("There was a problem starting View Report. Please refresh and try again.");
             }
@@ -800,9 +908,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void ViewReportWithSubReport(object reportData, string reportName, string dataSetName, object subReportData, string subDataSetName)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
 
                 var rv = new ReportViewer();
                 // The sub-report data and its data set name are handed over together with the main
@@ -810,10 +920,12 @@ namespace SOLVOVIO.ViewModel
                 rv.PrepareReportWithSubReport(reportData, reportName, dataSetName, subReportData, subDataSetName);
 
                 UnWaitCursor();
+                waiting = false;
                 rv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting ViewReportWithSubReport", e);
                 MessageBox.Show("There was a problem starting ViewReportWithSubReport. Please refresh and try again.");
             }
@@ -821,9 +933,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void NewPriceUpdate()
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 var vm = new PriceUpdateCriteriaViewModel();
                 var cv = new PriceUpdateCriteriaView
                 {
@@ -832,10 +946,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 cv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting NewPriceUpdate", e);
                 MessageBox.Show("There was a problem starting New Price Update. Please refresh and try again.");
             }
@@ -843,9 +959,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void ViewPriceUpdateSelect()
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 var vm = new PriceUpdateSelectViewModel();
                 var vw = new PriceUpdateSelectView
                 {
@@ -854,10 +972,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 vw.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting ViewPriceUpdateSelect", e);
                 MessageBox.Show("There was a problem starting View Price Update Select. Please refresh and try again.");
             }
@@ -865,9 +985,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void EditPriceUpdate(PriceUpdate update)
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 var vm = new EditPriceUpdateViewModel(update);
                 var cv = new EditPriceUpdateView
                 {
@@ -876,10 +998,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 cv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting EditPriceUpdate", e);
                 MessageBox.Show("There was a problem starting Edit Price Update. Please refresh and try again.");
             }
@@ -887,9 +1011,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void ShowRecalcVAT()
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 var vm = new RecalcVATViewModel();
                 var cv = new RecalcVATView
                 {
@@ -898,10 +1024,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 cv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting ShowRecalcVAT", e);
                 MessageBox.Show("There was a problem starting Recalc VAT. Please refresh and try again.");
             }
@@ -909,9 +1037,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void ShowResetAddress()
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 var vm = new ResetAddressViewModel();
                 var cv = new ResetAddressView
                 {
@@ -920,10 +1050,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 cv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting ShowResetAddress", e);
                 MessageBox.Show("There was a problem starting Reset Address. Please refresh and try again.");
             }
@@ -931,9 +1063,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void ShowClearAuditTrail()
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 var vm = new ClearAuditTrailViewModel();
                 var cv = new ClearAuditTrailView
                 {
@@ -942,10 +1076,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 cv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting clear audit trail", e);
                 MessageBox.Show("There was a problem starting clear audit trail. Please refresh and try again.");
             }
@@ -954,9 +1090,11 @@ namespace SOLVOVIO.ViewModel
 
         public static void ShowResetDeptNomTaxCode()
         {
+            var waiting = false;
             try
             {
                 WaitCursor();
+                waiting = true;
                 var vm = new ResetDeptNomTaxCodeViewModel();
                 var cv = new ResetDeptNomTaxCodeView
                 {
@@ -965,10 +1103,12 @@ namespace SOLVOVIO.ViewModel
                 };
 
                 UnWaitCursor();
+                waiting = false;
                 cv.ShowDialog();
             }
             catch (Exception e)
             {
+                if (waiting) UnWaitCursor();
                 Logger.ErrorException("Problem starting ShowResetDeptNomTaxCode", e);
                 MessageBox.Show("There was a problem starting Reset Dept, Nom, Tax Code. Please refresh and try again.");
             }
@@ -980,9 +1120,11 @@ namespace SOLVOVIO.ViewModel
 		/// </summary>
 		public static void ViewReporting()
 		{
+			var waiting = false;
 			try
 			{
 				WaitCursor();
+				waiting = true;
 
 				var ivm = new ReportingViewModel();
 				var iv = new ReportingView
@@ -992,10 +1134,12 @@ namespace SOLVOVIO.ViewModel
 				};
 
 				UnWaitCursor();
+				waiting = false;
 				iv.ShowDialog();
 			}
 			catch (Exception e)
 			{
+				if (waiting) UnWaitCursor();
 				Logger.ErrorException("Problem starting ViewReporting", e);
 				MessageBox.Show("There was a problem starting View Reporting. Please refresh and try again.");
 			}
