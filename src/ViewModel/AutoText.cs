@@ -1,7 +1,7 @@
 using System;
 
 namespace SOLVOVIO.ViewModel
-{ // RB050032 add this class to provide system of substitution auto text
+{ // This class provides a system of substitution auto text
   // can substitute <ThisInvoiceNo> <MONTH> <DATE> etc
 
     // This is a very primitive implementation. I am assuming no other special field codes are present and 
@@ -138,7 +138,6 @@ namespace SOLVOVIO.ViewModel
             return startPos;
         }
 
-        // RB050033
         private static int ConvertStdDateField(AutoTextField field, ref string text,
                                               int startPos, DateTime date, int? NoOfInvPosted)
         {
@@ -216,7 +215,7 @@ namespace SOLVOVIO.ViewModel
             text = text.Replace(field.Text, newText);
             return startPos + newText.Length;
 
-        }		// RB030035 gets quarter months field
+        }		// gets quarter months field
 
         private static int ConvertQtrIncField(AutoTextField field, ref string text,
                                               int startPos, DateTime date, int? NoOfInvPosted)

@@ -296,7 +296,7 @@ namespace SOLVOVIO.ViewModel
                 // Price or Qty is null the rate becomes null and is read as 0; if either is zero
                 // the division yields NaN or Infinity, which CalcValues then treats as no goods.
                 _templateDtl.DISCOUNT_RATE = _templateDtl.DISCOUNT_AMOUNT * 100 / (Price * Qty);
-                _templateDtl.DISCOUNT_RATE = System.Math.Round(_templateDtl.DISCOUNT_RATE ?? 0, 2);//WO393
+                _templateDtl.DISCOUNT_RATE = System.Math.Round(_templateDtl.DISCOUNT_RATE ?? 0, 2);
                 OnPropertyChanged("DiscountRate");
                 CalcValues();
                 OnPropertyChanged("DiscountAmount");
@@ -487,7 +487,7 @@ namespace SOLVOVIO.ViewModel
                 else
                 {
                     _templateDtl.DISCOUNT_RATE = (_templateDtl.DISCOUNT_AMOUNT * 100) / dGoods;
-                    _templateDtl.DISCOUNT_RATE = System.Math.Round((double)_templateDtl.DISCOUNT_RATE, 2);//WO393
+                    _templateDtl.DISCOUNT_RATE = System.Math.Round((double)_templateDtl.DISCOUNT_RATE, 2);
                 }
             }
             OnPropertyChanged("DiscountRate");
@@ -547,7 +547,7 @@ namespace SOLVOVIO.ViewModel
                 if (columnName == "Description")
                 { if (AutoText.Convert(Description, DateTime.Today, 999).Length > MaxCommentLen) result = "Warning: Description longer than " + MaxCommentLen + " characters, including AutoText, will get truncated."; }
                 if (columnName == "Comment1")
-                    if (AutoText.Convert(Comment1, DateTime.Today, 999).Length > MaxCommentLen) result = "Warning: Comment1 longer than " + MaxCommentLen + " characters, including AutoText, will get truncated."; //WO464
+                    if (AutoText.Convert(Comment1, DateTime.Today, 999).Length > MaxCommentLen) result = "Warning: Comment1 longer than " + MaxCommentLen + " characters, including AutoText, will get truncated.";
                 if (columnName == "Comment2")
                     if (AutoText.Convert(Comment2, DateTime.Today, 999).Length > MaxCommentLen) result = "Warning: Comment2 longer than " + MaxCommentLen + " characters, including AutoText, will get truncated.";
                 if (columnName == "Details")
