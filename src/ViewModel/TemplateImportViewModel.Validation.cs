@@ -26,9 +26,9 @@ namespace SOLVOVIO.ViewModel
             int iMax = 0;
             bool bQuantityNot0;
             System.Windows.MessageBoxResult Result;
-            // ProductNumber records invoice numbers seen in the InvoiceOrCreditNoteNumber column,
-            // indexed by the number itself (1 to 999999).
-            int[] ProductNumber = new int[1000000];
+            // InvoiceNumbersSeen records invoice numbers seen in the InvoiceOrCreditNoteNumber
+            // column, indexed by the number itself (1 to 999999).
+            int[] InvoiceNumbersSeen = new int[1000000];
             decimal OutValueDec;
             // The first answer sets the bInvoiceImport field. It turns on the invoice number and
             // date mappings and the per-row template name match.
@@ -1615,9 +1615,9 @@ namespace SOLVOVIO.ViewModel
                                     {
                                         int i;
                                         // Checks that the invoice number to credit was recorded in
-                                        // ProductNumber. Recording happens in the invoice number
+                                        // InvoiceNumbersSeen. Recording happens in the invoice number
                                         // check, so the invoice must be on an earlier row.
-                                        if (!int.TryParse(sColumns[Convert.ToInt32(TemplateImport.CreditInvoiceNo) - 1], out i) || i < 1 || i >= ProductNumber.Length || ProductNumber[i] != i)
+                                        if (!int.TryParse(sColumns[Convert.ToInt32(TemplateImport.CreditInvoiceNo) - 1], out i) || i < 1 || i >= InvoiceNumbersSeen.Length || InvoiceNumbersSeen[i] != i)
                                         {
                                             _ValidationList.Add(new ValidationError { ImportRow = Convert.ToString(lLine), ImportColumn = TemplateImport.FirstInvoiceDate, ImportError = "Invoice no to credit not found" });
                                             bHaveErrors = true;
@@ -1643,7 +1643,7 @@ namespace SOLVOVIO.ViewModel
                                     else
                                     {
                                         int i;
-                                        if (!int.TryParse(sColumns[Convert.ToInt32(TemplateImport.CreditInvoiceNo) - 1], out i) || i < 1 || i >= ProductNumber.Length || ProductNumber[i] != i)
+                                        if (!int.TryParse(sColumns[Convert.ToInt32(TemplateImport.CreditInvoiceNo) - 1], out i) || i < 1 || i >= InvoiceNumbersSeen.Length || InvoiceNumbersSeen[i] != i)
                                         {
                                             _ValidationList.Add(new ValidationError { ImportRow = Convert.ToString(lLine), ImportColumn = TemplateImport.FirstInvoiceDate, ImportError = "Invoice no to credit not found" });
                                             bHaveErrors = true;
@@ -1833,9 +1833,9 @@ namespace SOLVOVIO.ViewModel
                                     else
                                     {
                                         // Marks the invoice number as seen by storing it at its own
-                                        // index. An unused slot holds 0, so ProductNumber[n] == n
+                                        // index. An unused slot holds 0, so InvoiceNumbersSeen[n] == n
                                         // means n was recorded.
-                                        ProductNumber[OutValue] = OutValue;
+                                        InvoiceNumbersSeen[OutValue] = OutValue;
                                     }
                                 }
                             }
