@@ -479,13 +479,12 @@ namespace SOLVOVIO.Model
         }
 
         /// <summary>
-        /// Builds the registered address only from the five address lines of the record in memory.
-        /// Sage is not queried for it.
+        /// Builds the registered address from the five address lines, the contact name and the
+        /// telephone of the record in memory. Sage is not queried for it.
         /// </summary>
         public SdoCustomerAddress GetRegisteredAddress(SdoSalesRecord record)
         {
             if (record == null || record.AccountRef == null) return null;
-            CustomerAddress oAdd = (CustomerAddress) _oWs.CreateCustomerAddress();
             SdoCustomerAddress mainAddress = null;
             mainAddress = new SdoCustomerAddress();
             mainAddress.AccountRef = record.AccountRef;
@@ -494,6 +493,8 @@ namespace SOLVOVIO.Model
             mainAddress.AddressLine3 = record.Address3;
             mainAddress.AddressLine4 = record.Address4;
             mainAddress.AddressLine5 = record.Address5;
+            mainAddress.Contact = record.ContactName;
+            mainAddress.Telephone = record.Telephone;
             return mainAddress;
         }
 
@@ -819,6 +820,7 @@ namespace SOLVOVIO.Model
                 else
                 {
                     Logger.Info(userName + " failed login to Sdo." + _oSdo.LastError.Text);
+                    MessageBox.Show("Sdo logon failed. " + _oSdo.LastError.Text, AppName, MessageBoxButton.OK);
                 }
             }
             catch

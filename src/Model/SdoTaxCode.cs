@@ -32,9 +32,6 @@ namespace SOLVOVIO.Model
 				_description = (string)controlData.Fields[Code + "_DESCRIPTION"].Value;
 				_rate = (double)controlData.Fields[Code + "_RATE"].Value;
 			}
-			// The control data is closed here, so a caller must pass a fresh instance for each
-			// code it reads.
-			controlData.Close();
 		}
 
 		public string DisplayName

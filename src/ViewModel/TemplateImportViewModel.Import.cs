@@ -484,6 +484,10 @@ namespace SOLVOVIO.ViewModel
                                     // courier record not found - Courier reference has already been populated with the courier name
                                 }
                             }
+                            if (int.TryParse(TemplateImport.AMOUNT_PREPAID, out lTest))
+                            {
+                                _templateMst.AMOUNT_PREPAID = Convert.ToDouble(Row[Convert.ToInt32(TemplateImport.AMOUNT_PREPAID) - 1]);
+                            }
                             if (int.TryParse(TemplateImport.BANK_ACCOUNT, out lTest))
                             {
                                 _templateMst.BANK_ACCOUNT = Row[Convert.ToInt32(TemplateImport.BANK_ACCOUNT) - 1];
@@ -495,6 +499,10 @@ namespace SOLVOVIO.ViewModel
                             if (int.TryParse(TemplateImport.CARR_GROSS, out lTest))
                             {
                                 _templateMst.CARR_GROSS = Convert.ToDouble(Row[Convert.ToInt32(TemplateImport.CARR_GROSS) - 1]);
+                            }
+                            if (int.TryParse(TemplateImport.CARR_NET, out lTest))
+                            {
+                                _templateMst.CARR_NET = Convert.ToDouble(Row[Convert.ToInt32(TemplateImport.CARR_NET) - 1]);
                             }
                             if (int.TryParse(TemplateImport.CARR_NOM_CODE, out lTest))
                             {
@@ -679,7 +687,7 @@ namespace SOLVOVIO.ViewModel
                                     // date end 11 months later.
                                     _templateMst.FinalInvoiceDate = FrequencyInterval.AddInterval(
                                         (DateTime)_templateMst.FirstInvoiceDate, _templateMst.Frequency, lMaxNoOfInv - 1);
-                                    _templateMst.LASTKPPRICEUPDATE = _templateMst.FirstInvoiceDate;
+                                    if (_templateMst.LASTKPPRICEUPDATE == null) _templateMst.LASTKPPRICEUPDATE = _templateMst.FirstInvoiceDate;
                                     // With lNoOfInv at 0, the next invoice date is the first
                                     // invoice date (an interval count of 0).
                                     if (lNoOfInv == 0)
@@ -780,7 +788,7 @@ namespace SOLVOVIO.ViewModel
                                         _templateDtl.DESCRIPTION = _stockRecord.Description;
                                         _templateDtl.DEPT_NUMBER = _stockRecord.DeptNumber;
                                         _templateDtl.NOMINAL_CODE = _stockRecord.NominalCode;
-                                        _templateDtl.TAX_CODE = Convert.ToString(_stockRecord.TaxCode);
+                                        _templateDtl.TAX_CODE = "T" + _stockRecord.TaxCode;
                                         _templateDtl.UNIT_OF_SALE = _stockRecord.UnitofSale;
                                         _templateDtl.SERVICE_FLAG = (short)_stockRecord.ItemType;
                                     }
@@ -790,7 +798,7 @@ namespace SOLVOVIO.ViewModel
                                     _templateDtl.DESCRIPTION = _stockRecord.Description;
                                     _templateDtl.DEPT_NUMBER = _stockRecord.DeptNumber;
                                     _templateDtl.NOMINAL_CODE = _stockRecord.NominalCode;
-                                    _templateDtl.TAX_CODE = Convert.ToString(_stockRecord.TaxCode);
+                                    _templateDtl.TAX_CODE = "T" + _stockRecord.TaxCode;
                                     _templateDtl.UNIT_OF_SALE = _stockRecord.UnitofSale;
                                     _templateDtl.SERVICE_FLAG = (short)_stockRecord.ItemType;
                                 }
@@ -953,7 +961,7 @@ namespace SOLVOVIO.ViewModel
                             // A zero rate is filled from the tax code's cached rate.
                             if (_templateDtl.TAX_RATE == 0)
                             {
-                                if (_templateDtl.TAX_CODE != null) _templateDtl.TAX_RATE = Sdo.Instance.GetTaxCodeRecordFromCache(_templateDtl.TAX_CODE).Rate;
+                                if (!string.IsNullOrEmpty(_templateDtl.TAX_CODE)) _templateDtl.TAX_RATE = Sdo.Instance.GetTaxCodeRecordFromCache(_templateDtl.TAX_CODE).Rate;
                             }
                             // The line is wrapped in a view model on the current context and
                             // attached to the header. It is saved with the header on the next

@@ -2820,9 +2820,15 @@ namespace SOLVOVIO.ViewModel
 
                     if (int.TryParse(TemplateImport.PO_RECEIVED_DATE, out OutValue))
                     {
-                        // The PO received date is checked, but a failed check adds no error.
+                        // For backorder imports an invalid PO received date is ignored, as the
+                        // start and end dates are.
                         if (!CheckDate(sColumns[Convert.ToInt32(TemplateImport.PO_RECEIVED_DATE) - 1]))
                         {
+                            if (!bBackOrderImport)
+                            {
+                                _ValidationList.Add(new ValidationError { ImportRow = Convert.ToString(lLine), ImportColumn = TemplateImport.PO_RECEIVED_DATE, ImportError = "PO Received Date is not a valid date" });
+                                bHaveErrors = true;
+                            }
                         }
                     }
                     if (int.TryParse(TemplateImport.PO_NO, out OutValue))

@@ -429,6 +429,10 @@ namespace SOLVOVIO.ViewModel
                             }
                         }
 
+                        if (Int32.TryParse(TemplateImport.AMOUNT_PREPAID, out outi) == true)
+                        {
+                            _postedInvoiceMst.AMOUNT_PREPAID = Convert.ToDouble(data[Convert.ToInt32(TemplateImport.AMOUNT_PREPAID) - 1]);
+                        }
                         if (Int32.TryParse(TemplateImport.BANK_ACCOUNT, out outi) == true)
                         {
                             _postedInvoiceMst.BANK_ACCOUNT = data[Convert.ToInt32(TemplateImport.BANK_ACCOUNT) - 1];
@@ -441,6 +445,10 @@ namespace SOLVOVIO.ViewModel
                         if (Int32.TryParse(TemplateImport.CARR_GROSS, out outi) == true)
                         {
                             _postedInvoiceMst.CARR_GROSS = Convert.ToDouble(data[Convert.ToInt32(TemplateImport.CARR_GROSS) - 1]);
+                        }
+                        if (Int32.TryParse(TemplateImport.CARR_NET, out outi) == true)
+                        {
+                            _postedInvoiceMst.CARR_NET = Convert.ToDouble(data[Convert.ToInt32(TemplateImport.CARR_NET) - 1]);
                         }
                         if (Int32.TryParse(TemplateImport.CARR_NOM_CODE, out outi) == true)
                         {
@@ -852,7 +860,7 @@ namespace SOLVOVIO.ViewModel
                                 _postedInvoiceDtl.DESCRIPTION = _stockRecord.Description;
                                 _postedInvoiceDtl.DEPT_NUMBER = _stockRecord.DeptNumber;
                                 _postedInvoiceDtl.NOMINAL_CODE = _stockRecord.NominalCode;
-                                _postedInvoiceDtl.TAX_CODE = Convert.ToString(_stockRecord.TaxCode);
+                                _postedInvoiceDtl.TAX_CODE = "T" + _stockRecord.TaxCode;
                                 _postedInvoiceDtl.UNIT_OF_SALE = _stockRecord.UnitofSale;
                                 _postedInvoiceDtl.SERVICE_FLAG = (short)_stockRecord.ItemType;
                             }
@@ -862,7 +870,7 @@ namespace SOLVOVIO.ViewModel
                             _postedInvoiceDtl.DESCRIPTION = _stockRecord.Description;
                             _postedInvoiceDtl.DEPT_NUMBER = _stockRecord.DeptNumber;
                             _postedInvoiceDtl.NOMINAL_CODE = _stockRecord.NominalCode;
-                            _postedInvoiceDtl.TAX_CODE = Convert.ToString(_stockRecord.TaxCode);
+                            _postedInvoiceDtl.TAX_CODE = "T" + _stockRecord.TaxCode;
                             _postedInvoiceDtl.UNIT_OF_SALE = _stockRecord.UnitofSale;
                             // This was dropped - must pick it up
                             _postedInvoiceDtl.SERVICE_FLAG = (short)_stockRecord.ItemType;
@@ -1014,7 +1022,7 @@ namespace SOLVOVIO.ViewModel
                     if (_postedInvoiceDtl.TAX_RATE == 0)
                     {
                         // Caters to timing problem in code. Tax_Amount is calculated after initial TAX_RATE update. Only calculate if NET_AMOUNT > 0
-                        if (_postedInvoiceDtl.TAX_CODE != null)
+                        if (!string.IsNullOrEmpty(_postedInvoiceDtl.TAX_CODE))
                         {
                             _postedInvoiceDtl.TAX_RATE = Sdo.Instance.GetTaxCodeRecordFromCache(_postedInvoiceDtl.TAX_CODE).Rate;
                         }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -45,6 +47,62 @@ namespace SOLVOVIO.Tests
 
             Assert.Equal(17, fields.Count);
             Assert.All(fields, p => Assert.NotNull(typeof(SdoSalesRecord).GetProperty((string)p.GetValue(null, null))));
+        }
+
+        /// <summary>
+        /// The engine's control record: its tax table's fields by name, unreadable once closed.
+        /// </summary>
+        sealed class ControlRecord : SdoEng.ControlData
+        {
+            public readonly TableFields Table = new TableFields();
+
+            public SdoEng.Fields Fields { get { return Table; } }
+            public bool Read(int RecordNumber) { return true; }
+            public void Close() { Table.Closed = true; }
+        }
+
+        sealed class TableFields : SdoEng.Fields
+        {
+            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+            public bool Closed;
+
+            public SdoEng.Field Item(object Index) { return Item(ref Index); }
+            public SdoEng.Field Item(ref object Index)
+            {
+                if (Closed) throw new InvalidOperationException("The control record is closed");
+                return new FieldValue { Value = Values[(string)Index] };
+            }
+            [System.Runtime.CompilerServices.IndexerName("Fields")]
+            public SdoEng.Field this[object Index] { get { return Item(ref Index); } }
+        }
+
+        sealed class FieldValue : SdoEng.Field
+        {
+            public dynamic Value { get; set; }
+        }
+
+        [Fact]
+        public void EveryTaxCodeIsReadFromTheOneControlRecordInTurn()
+        {
+            var control = new ControlRecord();
+            for (int t = 0; t < 3; t++)
+            {
+                control.Table.Values["T" + t + "_INUSE"] = (sbyte)(t == 2 ? 0 : 1);
+                control.Table.Values["T" + t + "_DESCRIPTION"] = "Rate " + t;
+                control.Table.Values["T" + t + "_RATE"] = t * 10.0;
+            }
+
+            var codes = Enumerable.Range(0, 3).Select(t =>
+            {
+                var code = new SdoTaxCode(null);
+                code.ReadFromSdo(control, (short)t);
+                return code;
+            }).ToList();
+
+            Assert.Equal(new[] { "T0", "T1", "T2" }, codes.Select(c => c.Code));
+            Assert.Equal(new[] { 0.0, 10.0, 0.0 }, codes.Select(c => c.Rate));
+            Assert.Equal("Rate 1", codes[1].Description);
+            Assert.False(codes[2].InUse);
         }
 
         [Fact]
