@@ -210,16 +210,16 @@ namespace SOLVOVIO.ViewModel
                             {
                                 // A template counts as expired when its PO end date is on or
                                 // before today, so a PO ending today appears here and not under
-                                // the exclude-expired filter. Only the lower contract bound
-                                // applies. With a start bound of day 9 and today as day 15, end
-                                // dates from day 10 through day 15 pass. A null end date never
-                                // satisfies <= or >, so templates with no PO end date are left
-                                // out.
+                                // the exclude-expired filter. Both contract bounds apply. With a
+                                // start bound of day 9 and today as day 15, end dates from day 10
+                                // through day 15 pass. A null end date never satisfies <= or >,
+                                // so templates with no PO end date are left out.
                                 _templates = new ObservableCollection<TemplateMst>(
                                 (from tm in db.TemplateMsts.AsNoTracking()
                                  where tm.PO_REQUIRED == true
                                   && tm.PO_END_DATE <= DateTime.Today
                                   && tm.PO_END_DATE > ThisContractStartDate                                    
+                                  && tm.PO_END_DATE < ThisContractEndDate
                                  select tm));
                             }
 
@@ -383,9 +383,8 @@ namespace SOLVOVIO.ViewModel
                                    && !_ExcludeTerminated)
                             {
                                 // For the account, PO-required templates whose end date is on or
-                                // before today and inside both contract bounds are listed. Unlike
-                                // the all-customer expired block, the upper bound applies here as
-                                // well.
+                                // before today and inside both contract bounds are listed, as in
+                                // the all-customer expired block.
                                 _templates = new ObservableCollection<TemplateMst>(
                                 (from tm in db.TemplateMsts.AsNoTracking()
                                  where tm.AccountID == _singleCustModeAccountRef
@@ -1337,15 +1336,15 @@ namespace SOLVOVIO.ViewModel
                                    && _ExcludeHeld
                                    && !_ExcludeTerminated)
                             {
-                                // No contract-window test is applied in this combination. For the
-                                // account, PO-required templates that are not held pass with any
-                                // end date after today, including dates past the contract To.
+                                // For the account, PO-required templates that are not held pass
+                                // with an end date after today inside the contract window.
                                 _templates = new ObservableCollection<TemplateMst>(
                                 (from tm in db.TemplateMsts.AsNoTracking()
                                  where tm.AccountID == _singleCustModeAccountRef
                                  && tm.PO_REQUIRED == true
                                  && tm.PO_END_DATE > DateTime.Today
                                  && tm.Held == false
+                                 && (tm.PO_END_DATE > ThisContractStartDate && tm.PO_END_DATE < ThisContractEndDate || tm.PO_END_DATE == null)
                                  select tm));
                             }
                             //singlecust&ExcludeHeld&ExcludeTerminated

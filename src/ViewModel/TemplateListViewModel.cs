@@ -769,10 +769,7 @@ namespace SOLVOVIO.ViewModel
                             }
                             else
                             {
-                                // The non-KP row is written here. The shared WriteLine below then
-                                // writes line, which is still empty, so each template is followed
-                                // by a blank line.
-                                file.WriteLine(Convert.ToString(templateMst.TempNumber) + "," +
+                                line = Convert.ToString(templateMst.TempNumber) + "," +
                                     templateMst.TempName + "," +
                                     templateMst.AccountID + "," +
                                     templateMst.NAME + "," +
@@ -783,8 +780,7 @@ namespace SOLVOVIO.ViewModel
                                     templateMst.ITEMS_NET + "," +
                                     templateMst.Held.ToString() + "," +
                                     templateMst.Completed.ToString() + "," +
-                                    templateMst.ITEMS_NET
-                                    );
+                                    templateMst.ITEMS_NET;
 
                             }
 

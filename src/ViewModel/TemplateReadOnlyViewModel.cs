@@ -1391,9 +1391,10 @@ namespace SOLVOVIO.ViewModel
                     activity.ProgressText = "Saved";
                     if (bCheckPendingInvoices)
                     {
-                        // AsNoTracking means these entities are not tracked, so the flag and date
-                        // changes are not written by the SaveChanges calls in this loop.
-                        var PendingInvoices = _context.PostedInvoiceMsts.AsNoTracking().Where(tm => tm.POSTED == false && tm.Held == true);
+                        // This template's held pending invoices are read tracked (into a list,
+                        // so no reader is open while the loop saves), so the flag and date
+                        // changes are written by the SaveChanges calls in this loop.
+                        var PendingInvoices = _context.PostedInvoiceMsts.Where(tm => tm.POSTED == false && tm.Held == true && tm.TempNumber == _templateMst.TempNumber).ToList();
                         foreach (var pim in PendingInvoices)
                         {
                             pim.Held = false;
@@ -1755,9 +1756,7 @@ namespace SOLVOVIO.ViewModel
 
 			if (SaveNeeded && ValidationPassed())
 			{
-				// The result is fixed at No, so only the No branch runs: valid pending changes are
-				// rejected without a prompt.
-				var ynReult = MessageBoxResult.No;
+				var ynReult = MessageBox.Show("Do you want to save changes?", "Template", MessageBoxButton.YesNoCancel);
 
 				switch (ynReult)
 				{

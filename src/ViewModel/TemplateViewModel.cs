@@ -1212,7 +1212,7 @@ namespace SOLVOVIO.ViewModel
 
         private void RowDtlPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "Net" || e.PropertyName == "Vat")
+            if (e.PropertyName == "Net" || e.PropertyName == "Vat" || string.IsNullOrEmpty(e.PropertyName))
                 CalcTotals();
             OnPropertyChanged("TemplateDtls");
         }
