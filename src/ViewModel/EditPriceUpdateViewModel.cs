@@ -218,10 +218,14 @@ namespace SOLVOVIO.ViewModel
         {
 
           case MessageBoxResult.Yes:
-            SaveCmdExecuted(null);
-            // A failed save leaves the entity modified. Closing is then cancelled so the user's
-            // edits are not lost.
-            if (SaveCheck()) cancel = true;
+            // The window is already closing, so the save raises no RequestClose. A failed save
+            // shows why and cancels closing so the user's edits are not lost.
+            string validationErrors = "Price update not saved";
+            if (!Save(ref validationErrors))
+            {
+              Xceed.Wpf.Toolkit.MessageBox.Show(validationErrors, "Cannot save Price Update");
+              cancel = true;
+            }
             break;
           case MessageBoxResult.No:
             // Discarding restores the snapshot so the shared entity object does not keep unsaved

@@ -231,10 +231,9 @@ namespace SOLVOVIO.ViewModel
             set
             {
                 _invoiceTill = value;
-                // Changing InvoiceTill moves the SageUpdateToDate field to three months earlier.
-                // The field is written directly, so no change notice is raised for
-                // SageUpdateToDate.
-                _SageUpdateToDate = _invoiceTill.AddMonths(-3);
+                // Changing InvoiceTill moves SageUpdateToDate to three months earlier, through
+                // its property so the picker shows it.
+                SageUpdateToDate = _invoiceTill.AddMonths(-3);
                 OnPropertyChanged("InvoiceTill");
             }
         }
@@ -1956,6 +1955,7 @@ namespace SOLVOVIO.ViewModel
                         ResetView();
                     else
                         FilterCmdExecuted(null);
+                    _lastRefreshStamp = GetLatestTimeStamp();
                     ShowPostingReports(postReports);
                 }
             }
@@ -2005,7 +2005,7 @@ namespace SOLVOVIO.ViewModel
             {
                 int postCount = context.PostedInvoiceMsts.Count(pim => pim.TempNumber == tempNumber && pim.POSTED && pim.TransactionType != "C" && pim.InvCreditedInFull == false);
                 int heldCount = context.PostedInvoiceMsts.Count(pim => pim.TempNumber == tempNumber && pim.Held);
-                int RejectCount = context.PostedInvoiceMsts.Count(pim => pim.TempNumber == tempNumber && !pim.POSTED && pim.TransactionType != "C" && pim.InvCreditedInFull == false);
+                int RejectCount = context.PostedInvoiceMsts.Count(pim => pim.TempNumber == tempNumber && !pim.POSTED && !pim.Held && pim.TransactionType != "C" && pim.InvCreditedInFull == false);
                 // The latest invoice date counts only posted invoices that are
                 // not credits. Credits are tracked apart, below.
                 DateTime? lstInvDate =
@@ -2184,6 +2184,7 @@ namespace SOLVOVIO.ViewModel
                         ResetView();
                     else
                         FilterCmdExecuted(null);
+                    _lastRefreshStamp = GetLatestTimeStamp();
                 }
             }
         }

@@ -432,8 +432,7 @@ namespace SOLVOVIO.ViewModel
         private static readonly Random Rand = new Random(DateTime.Now.Millisecond); 
         private static int GetRandomId()
         {
-            // Both bounds are int.MaxValue, so this always returns int.MaxValue.
-            return Rand.Next(int.MaxValue, int.MaxValue);
+            return Rand.Next(1073741823, int.MaxValue);
         }
 
         public ICommand PrintCmd

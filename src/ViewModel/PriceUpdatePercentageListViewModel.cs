@@ -211,7 +211,7 @@ namespace SOLVOVIO.ViewModel
                     // This message text means the record is already gone from the database, so the
                     // row is removed locally as if the delete had succeeded. The match is an exact
                     // string comparison and stops working if that message is reworded.
-                    if (ex.Message == @"PriceUpdatePercentage Master not found in PriceUpdatePercentage:EditRecord")
+                    if (ex.Message == @"PriceUpdate Percentage type  not found in PriceUpdatePercentage:EditRecord")
                     {
                         _PriceUpdatePercentagesView.Remove(priceUpdatePercentage);
                     }

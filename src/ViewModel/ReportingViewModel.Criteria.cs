@@ -37,13 +37,13 @@ namespace SOLVOVIO.ViewModel
                     if(!maxDate.HasValue) return;
 
                     List<object> values;
-                    // Only template-level criteria go into the dynamic query; the completed/held
-                    // filter is always appended so closed templates never appear.
+                    // Only template-level criteria go into the dynamic query; the completed/held/
+                    // terminated filter is always appended so closed templates never appear.
                     var query = BuildTemplateQuery(out values);
                     if (string.IsNullOrEmpty(query))
-                        query = "Completed = false and Held = false";
+                        query = "Completed = false and Held = false and TERMINATED = false";
                     else
-                        query += " and Completed = false and Held = false";
+                        query += " and Completed = false and Held = false and TERMINATED = false";
 
                     // Parameters are passed by position, so values must stay in the same order as
                     // the @0, @1... placeholders built by BuildTemplateQuery.

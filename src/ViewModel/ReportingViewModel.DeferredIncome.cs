@@ -771,14 +771,14 @@ internal partial class ReportingViewModel
                                         value = 0;
                                     }
                                     // Credit notes latch smallInvoice when the start date is on
-                                    // day 15 or later (Day >= 15). Invoices need day 16 or later.
-                                    // The start date is CreditNoteStartDate when set, and
-                                    // otherwise the credit note's own date.
+                                    // day 16 or later, as invoices do. The start date is
+                                    // CreditNoteStartDate when set, and otherwise the credit
+                                    // note's own date.
                                     if (iMst.CreditNoteStartDate == null)
                                     {
                                         if (!smallInvoice)
                                         {
-                                            if (System.Convert.ToDateTime(iMst.INVOICE_DATE).Day >= 15)
+                                            if (System.Convert.ToDateTime(iMst.INVOICE_DATE).Day > 15)
                                             {
                                                 if (System.Convert.ToDateTime(iMst.INVOICE_DATE) >= iFromDate[month] && System.Convert.ToDateTime(iMst.INVOICE_DATE) <= iToDate[month])
                                                 {
@@ -791,7 +791,7 @@ internal partial class ReportingViewModel
                                     {
                                         if (!smallInvoice)
                                         {
-                                            if (System.Convert.ToDateTime(iMst.CreditNoteStartDate).Day >= 15)
+                                            if (System.Convert.ToDateTime(iMst.CreditNoteStartDate).Day > 15)
                                             {
                                                 if (System.Convert.ToDateTime(iMst.CreditNoteStartDate) >= iFromDate[month] && System.Convert.ToDateTime(iMst.CreditNoteStartDate) <= iToDate[month])
                                                 {
@@ -835,11 +835,10 @@ internal partial class ReportingViewModel
                                             }
                                         }
                                     }
-                                    // This test keys on PO_START_DATE, not on the credit dates.
-                                    // When the credit note has no PO start, its own date also
-                                    // bounds the schedule, and the bound is one month later when
-                                    // shifted.
-                                    if (iMst.PO_START_DATE == null)
+                                    // When the credit note has no credit start date, its own date
+                                    // also bounds the schedule, and the bound is one month later
+                                    // when shifted.
+                                    if (iMst.CreditNoteStartDate == null)
                                     {
                                         if (!smallInvoice)
                                         {
