@@ -438,7 +438,7 @@ namespace SOLVOVIO.ViewModel
                 this._AuditTrailsView.SortDescriptions.Clear();
                 foreach (var sd in this._sorts) this._AuditTrailsView.SortDescriptions.Add(new SortDescription(sd.PropertyName, sd.Direction));
             }
-            _AuditTrailsView.MoveCurrentToPosition(this._currentPos);
+            _AuditTrailsView.MoveCurrentToPosition(Math.Min(this._currentPos, _AuditTrailsView.Count));
         }
 
         /// <summary>

@@ -784,10 +784,13 @@ namespace SOLVOVIO.ViewModel
             {
                 int postedCount;
                 ulong timeStamp = GetLatestTimeStamp();
+                IEnumerable<PostedInvoiceMst> filteredSet;
 
-                if (FilterCmdCanExecute(null))
+                // A value text left with no filter field chosen (after Clear) or a refused value
+                // gives no set, and the unfiltered rows are counted instead.
+                if (FilterCmdCanExecute(null) && (filteredSet = GetFilteredSet(context)) != null)
                 {
-                    postedCount = GetFilteredSet(context).Count();
+                    postedCount = filteredSet.Count();
                 }
                 else
                 {

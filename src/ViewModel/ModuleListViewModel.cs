@@ -339,7 +339,7 @@ namespace SOLVOVIO.ViewModel
             }
 
             // A position past the end of a shorter rebuilt list leaves nothing selected.
-            _ModulesView.MoveCurrentToPosition(_currentPos);
+            _ModulesView.MoveCurrentToPosition(Math.Min(_currentPos, _ModulesView.Count));
         }
 
         public ICommand FilterCmd

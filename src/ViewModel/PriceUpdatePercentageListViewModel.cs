@@ -290,8 +290,9 @@ namespace SOLVOVIO.ViewModel
                     _PriceUpdatePercentagesView.SortDescriptions.Add(new SortDescription(s.PropertyName, s.Direction));
             }
             // Restores the selected row by index only. After a reload, inserts, deletes or a
-            // changed sort can put a different record at that index.
-            _PriceUpdatePercentagesView.MoveCurrentToPosition(_currentPos);
+            // changed sort can put a different record at that index, and a position past the end
+            // of a shorter list leaves nothing selected.
+            _PriceUpdatePercentagesView.MoveCurrentToPosition(Math.Min(_currentPos, _PriceUpdatePercentagesView.Count));
         }
 
         public ICommand FilterCmd

@@ -395,8 +395,8 @@ namespace SOLVOVIO.ViewModel
         {
             try
             {
-                // This context is never disposed, and the catch below discards any failure, so a
-                // failed save leaves the UI unchanged with no message.
+                // This context is never disposed. The catch below shows any failure, so a failed
+                // save is reported.
                 var db = DbHelper.GetDb();
 
                 var report = db.Reports.FirstOrDefault(rp => rp.ReportName == SelectedReport);
@@ -422,7 +422,10 @@ namespace SOLVOVIO.ViewModel
                 _criteriaSetNamesView.MoveCurrentTo(DefaultName);
                 OnPropertyChanged("CriteriaSetNamesView");
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message, "Default criteria not saved");
+            }
         }
 
         public ICommand DelCriteriaSetCmd

@@ -1008,7 +1008,7 @@ namespace SOLVOVIO.ViewModel
 
                 catch (Exception ex)
                 {
-                    string str = ex.Message;
+                    Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message, "Import stopped");
                 }
                 // The progress window and context are closed whether or not the import above
                 // succeeded.

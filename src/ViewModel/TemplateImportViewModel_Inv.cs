@@ -125,8 +125,8 @@ namespace SOLVOVIO.ViewModel
                         itemNo = 0;
                         // This saves the header and lines built for the previous invoice before a
                         // new header is started. On the first row there is no previous invoice.
-                        // Any failure in this block, including the rethrown validation message, is
-                        // swallowed by the empty catch and the import carries on.
+                        // A failure in this block, including the rethrown validation message, is
+                        // shown for that invoice and the import carries on.
                         try {
                             // Null name and address fields are blanked before saving.
                             if (_postedInvoiceMst.NAME == null) _postedInvoiceMst.NAME = "";
@@ -156,7 +156,10 @@ namespace SOLVOVIO.ViewModel
                                 throw new DbEntityValidationException(exceptionMessage, dbEx.EntityValidationErrors);
                             }
                             this._invoiceRows.Clear();
-                        } catch {}
+                        } catch (Exception ex)
+                        {
+                            if (_postedInvoiceMst != null) Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message, "Invoice not imported");
+                        }
 
                         // Each invoice gets a fresh context. The previous invoice was saved
                         // through the old one.
@@ -1090,7 +1093,7 @@ namespace SOLVOVIO.ViewModel
                     _postedInvoiceMst.PostedInvoiceDtls.Add(invoiceItemDetailViewModel.InvoiceDtl);
                 }
 
-                // Final save for the last invoice in the file. Any failure here is swallowed.
+                // Final save for the last invoice in the file. A failure here is shown.
                 try
                 {
                     if (_postedInvoiceMst.NAME == null) _postedInvoiceMst.NAME = "";
@@ -1106,8 +1109,9 @@ namespace SOLVOVIO.ViewModel
                     if (_postedInvoiceMst.C_ADDRESS_5 == null) _postedInvoiceMst.C_ADDRESS_5 = "";
                     _context.SaveChanges();
                 }
-                catch
+                catch (Exception ex)
                 {
+                    if (_postedInvoiceMst != null) Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message, "Invoice not imported");
                 }
                 textFile.Close();
 

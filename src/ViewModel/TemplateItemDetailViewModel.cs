@@ -403,7 +403,9 @@ namespace SOLVOVIO.ViewModel
             if (!OverrideTaxCode)
             {
                 _templateDtl.TAX_CODE = "T" + rec.TaxCode;
-                TaxRate = Sdo.Instance.GetTaxCodeRecordFromCache(TaxCode).Rate;
+                // As in ProductCode, a tax code missing from the cache leaves the rate as it is.
+                SdoTaxCode taxCodeRecord = Sdo.Instance.GetTaxCodeRecordFromCache(TaxCode);
+                if (taxCodeRecord != null) TaxRate = taxCodeRecord.Rate;
             }
             DepartmentNumber = rec.DeptNumber;
             CalcValues();

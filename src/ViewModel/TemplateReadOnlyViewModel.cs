@@ -277,13 +277,12 @@ namespace SOLVOVIO.ViewModel
             GetSalesRecord();
             CopyFromSdoToTemplate();
 
-            // _CustomerPriceUpdates is filled only by the CustomerPrices getter, so it is null
-            // here unless that ran first. The empty catch hides the resulting exception, and the
-            // price update code is then left unset.
+            // The CustomerPrices getter loads the list on first use. Any failure leaves the price
+            // update code unset.
             try
             {
                 _contextCustomerPrice = DbHelper.GetDb();
-                foreach (CustomerPriceUpdateType cpu in _CustomerPriceUpdates)
+                foreach (CustomerPriceUpdateType cpu in CustomerPrices)
                 {
                     if (cpu.Account_REF == accountRef)
                     {
@@ -836,8 +835,7 @@ namespace SOLVOVIO.ViewModel
         }
 
         /// <summary>
-        /// Original rows share their view model objects with _templateRows; this list only records
-        /// which rows existed at load time.
+        /// Original rows hold a copy of each line's values at load time, for the audit comparison.
         /// </summary>
         private void CreateTemplateRowViews()
         {
@@ -846,7 +844,7 @@ namespace SOLVOVIO.ViewModel
                 var newRowViewModel = new TemplateItemDetailViewModel(templateDtl) { Context = _context };
                 newRowViewModel.PropertyChanged += RowDtlPropertyChanged;
                 _templateRows.Add(newRowViewModel);
-                _templateOriginalRows.Add(newRowViewModel);
+                _templateOriginalRows.Add(new TemplateItemDetailViewModel((TemplateDtl)_context.Entry(templateDtl).CurrentValues.ToObject()));
             }
 
             _templateRows.CollectionChanged += TemplateRowsOnCollectionChanged;
@@ -1131,8 +1129,9 @@ namespace SOLVOVIO.ViewModel
                     if (IsNew && _newRecordLock == null)
                     {
                         // After the first save of a new template, a lock is taken once so it stays
-                        // held for editing until Close.
+                        // held for editing until Close, and later saves audit as an edit.
                         _newRecordLock = DbLock.GetLock(LockEntity.Template, TemplateMst.TempNumber, EntityAction.Edit);
+                        IsNew = false;
                     }
             }
         }
@@ -1200,10 +1199,9 @@ namespace SOLVOVIO.ViewModel
                                     if (prop == "PO_END_DATE")
                                     {
 
-                                        // Convert.ToDateTime("") throws when PO_END_DATE is
-                                        // cleared to null; the outer catch then logs it and the
-                                        // save is not performed.
-                                        if (Convert.ToDateTime(t) > DateTime.Today)
+                                        // A cleared PO_END_DATE gives "", which is not a later
+                                        // date.
+                                        if (t != "" && Convert.ToDateTime(t) > DateTime.Today)
                                         {
 
                                             bCheckPendingInvoices = true;
@@ -1223,24 +1221,25 @@ namespace SOLVOVIO.ViewModel
                             int newRows = 0;
                             int s1 = 0;
                             // need arrays of strings to hold values and do comparrisons
-                            //define 50 of each
-                            string[] orFt = new string[50];
-                            string[] orP1 = new string[50];
-                            string[] orQty = new string[50];
-                            string[] orStockState = new string[50];
-                            string[] orSCode = new string[50];
-                            string[] orT = new string[50];
-                            string[] orU = new string[50];
-                            string[] ftT = new string[50];
-                            string[] P1 = new string[50];
-                            string[] Qty = new string[50];
-                            string[] ftstateT = new string[50];
-                            string[] sCodeT = new string[50];
-                            string[] NCode = new string[50];
-                            string[] Units = new string[50];
+                            //define one more than the longer list of each
+                            int slots = Math.Max(_templateOriginalRows.Count, _templateRows.Count) + 1;
+                            string[] orFt = new string[slots];
+                            string[] orP1 = new string[slots];
+                            string[] orQty = new string[slots];
+                            string[] orStockState = new string[slots];
+                            string[] orSCode = new string[slots];
+                            string[] orT = new string[slots];
+                            string[] orU = new string[slots];
+                            string[] ftT = new string[slots];
+                            string[] P1 = new string[slots];
+                            string[] Qty = new string[slots];
+                            string[] ftstateT = new string[slots];
+                            string[] sCodeT = new string[slots];
+                            string[] NCode = new string[slots];
+                            string[] Units = new string[slots];
                             //init arrays
                             int t1 = 0;
-                            for (t1 = 0; t1 < 50; t1++)
+                            for (t1 = 0; t1 < slots; t1++)
                             {
                                 orT[t1] = "";
                                 orStockState[t1] = "";
@@ -1259,9 +1258,8 @@ namespace SOLVOVIO.ViewModel
                             }
                             // parrelell count
                             origRows = 0;
-                            // Original rows share their view model objects with _templateRows, so
-                            // edits made since loading show up on both sides; only added or
-                            // removed rows and reordering cause differences.
+                            // Original rows are copies of the lines at load time, so edits made
+                            // since loading show up as differences.
                             foreach (TemplateItemDetailViewModel td in _templateOriginalRows)
                             {
                                 origRows++;
@@ -1306,7 +1304,7 @@ namespace SOLVOVIO.ViewModel
 
                             // Line numbers in these audit texts are positions in collection order,
                             // not ITEM_NUMBER values.
-                            for (int k = 0; k < 50; k++)
+                            for (int k = 0; k < slots; k++)
                             {
                                 if (ftT[k] != orFt[k])
                                 {
@@ -1503,7 +1501,7 @@ namespace SOLVOVIO.ViewModel
                         }
 
                     }
-                    // Always true, as in Save; the same 49-row limit and position-based line
+                    // Always true, as in Save; the same array sizes and position-based line
                     // numbers apply.
                     if (_templateRows != _templateOriginalRows)
                     {
@@ -1512,24 +1510,25 @@ namespace SOLVOVIO.ViewModel
                         int newRows = 0;
                         int s1 = 0;
                         // need arrays of strings to hold values and do comparrisons
-                        //define 50 of each
-                        string[] orFt = new string[50];
-                        string[] orP1 = new string[50];
-                        string[] orQty = new string[50];
-                        string[] orStockState = new string[50];
-                        string[] orSCode = new string[50];
-                        string[] orT = new string[50];
-                        string[] orU = new string[50];
-                        string[] ftT = new string[50];
-                        string[] P1 = new string[50];
-                        string[] Qty = new string[50];
-                        string[] ftstateT = new string[50];
-                        string[] sCodeT = new string[50];
-                        string[] NCode = new string[50];
-                        string[] Units = new string[50];
+                        //define one more than the longer list of each
+                        int slots = Math.Max(_templateOriginalRows.Count, _templateRows.Count) + 1;
+                        string[] orFt = new string[slots];
+                        string[] orP1 = new string[slots];
+                        string[] orQty = new string[slots];
+                        string[] orStockState = new string[slots];
+                        string[] orSCode = new string[slots];
+                        string[] orT = new string[slots];
+                        string[] orU = new string[slots];
+                        string[] ftT = new string[slots];
+                        string[] P1 = new string[slots];
+                        string[] Qty = new string[slots];
+                        string[] ftstateT = new string[slots];
+                        string[] sCodeT = new string[slots];
+                        string[] NCode = new string[slots];
+                        string[] Units = new string[slots];
                         //init arrays
                         int t1 = 0;
-                        for (t1 = 0; t1 < 50; t1++)
+                        for (t1 = 0; t1 < slots; t1++)
                         {
                             orT[t1] = "";
                             orU[t1] = "";
@@ -1593,7 +1592,7 @@ namespace SOLVOVIO.ViewModel
                         }
 
 
-                        for (int k = 0; k < 50; k++)
+                        for (int k = 0; k < slots; k++)
                         {
                             if (ftT[k] != orFt[k])
                             {

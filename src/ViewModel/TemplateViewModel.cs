@@ -1136,7 +1136,8 @@ namespace SOLVOVIO.ViewModel
                 TemplateItemDetailViewModel vm = new TemplateItemDetailViewModel(templateDtl) { Context = _context };
                 vm.PropertyChanged += RowDtlPropertyChanged;
                 _templateRows.Add(vm);
-                _templateOriginalRows.Add(vm);
+                // The original rows keep a copy of the line's values as loaded, for the audit.
+                _templateOriginalRows.Add(new TemplateItemDetailViewModel((TemplateDtl)_context.Entry(templateDtl).CurrentValues.ToObject()));
             }
             // The handler is attached only after the loaded rows are added, so existing rows do
             // not pass through AddDetailRow and get attached to the master a second time.
@@ -1476,8 +1477,10 @@ namespace SOLVOVIO.ViewModel
                     {
                         if (IsNew && _newRecordLock == null)
                         {
-                            // A new template takes an edit lock once saved. Close releases it.
+                            // A new template takes an edit lock once saved. Close releases it. Later
+                            // saves audit as an edit.
                             _newRecordLock = DbLock.GetLock(LockEntity.Template, TemplateMst.TempNumber, EntityAction.Edit);
+                            IsNew = false;
                         }
                     }
         }
@@ -1593,25 +1596,27 @@ namespace SOLVOVIO.ViewModel
                             lastitem = 0;
                             lastitemold = 0;
                             i = 0;
-                            // Line snapshots are held in fixed arrays. Slot 0 is left empty and
-                            // rows fill from slot 1, so line numbers in the audit text start at 1.
-                            prqty = new string[50];
-                            prunit = new string[50];
-                            prprice = new string[50];
-                            prtax = new string[50];
-                            prdept = new string[50];
-                            prnom = new string[50];
-                            prstock = new string[50];
+                            // Line snapshots are held in arrays one longer than the longer list.
+                            // Slot 0 is left empty and rows fill from slot 1, so line numbers in
+                            // the audit text start at 1.
+                            int slots = Math.Max(_templateOriginalRows.Count, _templateRows.Count) + 1;
+                            prqty = new string[slots];
+                            prunit = new string[slots];
+                            prprice = new string[slots];
+                            prtax = new string[slots];
+                            prdept = new string[slots];
+                            prnom = new string[slots];
+                            prstock = new string[slots];
 
-                            cuqty = new string[50];
-                            cuunit = new string[50];
-                            cuprice = new string[50];
-                            cutax = new string[50];
-                            cudept = new string[50];
-                            cunom = new string[50];
-                            custock = new string[50];
+                            cuqty = new string[slots];
+                            cuunit = new string[slots];
+                            cuprice = new string[slots];
+                            cutax = new string[slots];
+                            cudept = new string[slots];
+                            cunom = new string[slots];
+                            custock = new string[slots];
 
-                            for (i = 0; i < 50; i++)
+                            for (i = 0; i < slots; i++)
                             {
                                 prdept[i] = "";
                                 prnom[i] = "";
@@ -1672,7 +1677,7 @@ namespace SOLVOVIO.ViewModel
                             {
                                 NewAuditRecord(_templateMst.TempNumber, _templateMst.AccountID, "Template lines have decreased from " + Convert.ToString(lastitemold) + " to  " + Convert.ToString(lastitem) + " rows", Sdo.Instance.UserName, DateTime.Now);
                             }
-                            for (i = 0; i < 50; i++)
+                            for (i = 0; i < slots; i++)
                             {
                                 if (cudept[i] != prdept[i])
                                 {
@@ -2064,22 +2069,23 @@ namespace SOLVOVIO.ViewModel
                         int lastitem = 0;
                         int lastitemold = 0;
                         int i = 0;
-                        string[] prqty = new string[150];
-                        string[] prunit = new string[150];
-                        string[] prprice = new string[150];
-                        string[] prtax = new string[150];
-                        string[] prdept = new string[150];
-                        string[] prnom = new string[150];
-                        string[] prstock = new string[150];
+                        int slots = Math.Max(_templateOriginalRows.Count, _templateRows.Count) + 1;
+                        string[] prqty = new string[slots];
+                        string[] prunit = new string[slots];
+                        string[] prprice = new string[slots];
+                        string[] prtax = new string[slots];
+                        string[] prdept = new string[slots];
+                        string[] prnom = new string[slots];
+                        string[] prstock = new string[slots];
 
-                        string[] cuqty = new string[150];
-                        string[] cuprice = new string[150];
-                        string[] curunit = new string[150];
-                        string[] cutax = new string[150];
-                        string[] cudept = new string[150];
-                        string[] cunom = new string[150];
-                        string[] custock = new string[150];
-                        for (i = 0; i < 150; i++)
+                        string[] cuqty = new string[slots];
+                        string[] cuprice = new string[slots];
+                        string[] curunit = new string[slots];
+                        string[] cutax = new string[slots];
+                        string[] cudept = new string[slots];
+                        string[] cunom = new string[slots];
+                        string[] custock = new string[slots];
+                        for (i = 0; i < slots; i++)
                         {
                             prdept[i] = "";
                             cudept[i] = "";
@@ -2228,7 +2234,7 @@ namespace SOLVOVIO.ViewModel
                             NewAuditRecord(_templateMst.TempNumber, _templateMst.AccountID, "Template lines have decreased from " + Convert.ToString(lastitemold) + " to  " + Convert.ToString(lastitem) + " rows", Sdo.Instance.UserName, DateTime.Now);
                         }
                         iproutine = "Compare each line";
-                        for (i = 0; i < 50; i++)
+                        for (i = 0; i < slots; i++)
                         {
                             iproutine = "compare line ";
                             if (cudept[i] != prdept[i])
