@@ -90,9 +90,8 @@ namespace SOLVOVIO.ViewModel
                     sr1.ReadLine();
                     while ((fline = sr1.ReadLine()) != null)
                     {
-                        // Fields are split on every comma, so column positions below count commas
-                        // in the raw line.
-                        string[] Row = fline.Split(',');
+                        // Fields are split on the commas outside quotes, as in validation.
+                        string[] Row = SplitCsvLine(fline);
                         lRows += 1;
                         lProgress.Progress += 1;
                         lProgress.ProgressText = "Importing " + lRows + " of " + lProgress.Max;

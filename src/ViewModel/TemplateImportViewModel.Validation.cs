@@ -1483,9 +1483,8 @@ namespace SOLVOVIO.ViewModel
                 while ((strLine = fileCheck.ReadLine()) != null)
                 {
                     lLine = lLine + 1;
-                    // The line is split on every comma with no handling of quotes. A field that
-                    // contains a comma shifts every later column by one.
-                    sColumns = strLine.Split(',');
+                    // A quoted field may hold commas; see SplitCsvLine.
+                    sColumns = SplitCsvLine(strLine);
                     // Mapped positions are 1-based and sColumns is 0-based, so a row needs Count
                     // >= iMax for index iMax - 1 to exist. A row with exactly iMax fields passes.
                     if (sColumns.Count() < iMax) 
@@ -1524,7 +1523,7 @@ namespace SOLVOVIO.ViewModel
                 while ((strLine = fileData.ReadLine()) != null)
                 {
                     // start report progress and split file into columns
-                    sColumns = strLine.Split(',');
+                    sColumns = SplitCsvLine(strLine);
                     // The progress maximum comes from the counting pass, so the text reads
                     // "Reading line n of total".
                     lLine = lLine + 1; numReport.Progress = numReport.Progress + 1; numReport.ProgressText = "Reading line " + lLine + " of " + numReport.Max;
@@ -3048,6 +3047,36 @@ namespace SOLVOVIO.ViewModel
             }
             catch { }
 
+        }
+
+        /// <summary>
+        /// Splits one CSV line on the commas outside double quotes. The quotes around a field are
+        /// dropped and a doubled quote inside one stands for a single quote.
+        /// </summary>
+        private static string[] SplitCsvLine(string line)
+        {
+            var fields = new List<string>();
+            var field = new System.Text.StringBuilder();
+            bool quoted = false;
+            for (int i = 0; i < line.Length; i++)
+            {
+                if (line[i] == '"')
+                {
+                    if (quoted && i + 1 < line.Length && line[i + 1] == '"')
+                        field.Append(line[++i]);
+                    else
+                        quoted = !quoted;
+                }
+                else if (line[i] == ',' && !quoted)
+                {
+                    fields.Add(field.ToString());
+                    field.Clear();
+                }
+                else
+                    field.Append(line[i]);
+            }
+            fields.Add(field.ToString());
+            return fields.ToArray();
         }
     }
 }

@@ -108,9 +108,8 @@ namespace SOLVOVIO.ViewModel
                 string textLine;
                 while ((textLine = textFile.ReadLine()) != null)
                 {
-                    // This is a plain comma split with no quote handling, so a quoted field that
-                    // contains a comma shifts every later column.
-                    string[] data = textLine.Split(',');
+                    // A quoted field may hold commas, as in validation.
+                    string[] data = SplitCsvLine(textLine);
                     rowLine++;                    
                     progressView.Progress++;
                     progressView.ProgressText = "Importing " + rowLine + " of " + progressView.Max;

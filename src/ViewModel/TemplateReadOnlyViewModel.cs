@@ -1937,8 +1937,7 @@ namespace SOLVOVIO.ViewModel
             ItemsGross = ItemsNet + ItemsTax;
 
             // Carriage tax = round(net * rate / 100, 2): a net of 10.00 at 20 gives 2.00 tax and
-            // 12.00 gross. With no tax code or a net of 0, the stored CarrTax and CarrGross keep
-            // their previous values and still feed InvoiceTax.
+            // 12.00 gross. With no tax code or a net of 0, there is no carriage tax.
             if (!String.IsNullOrEmpty(CarrTaxCode) && CarrNet > 0)
             {
                 // Throws if the tax code is not in the cache.
@@ -1946,6 +1945,11 @@ namespace SOLVOVIO.ViewModel
 
                 CarrGross = Math.Round(CarrNet + CarrTax, 2);
                 AddTaxAnalysis(CarrTaxCode, CarrNet, CarrTax);
+            }
+            else
+            {
+                CarrTax = 0;
+                CarrGross = CarrNet;
             }
 
             InvoiceNet = ItemsNet + CarrNet;

@@ -1853,8 +1853,11 @@ namespace SOLVOVIO.ViewModel
                                         }
                                     }
                                 }
-                                catch
+                                catch (Exception ex)
                                 {
+                                    Logger.ErrorException(ex.ToString(), ex);
+                                    MessageBox.Show("Problem processing price update for template " + _templateMst.TempNumber + ": " + ex.Message);
+                                    oBulkPriceUpdate = false;
                                 }
                             }
                         }
@@ -2609,6 +2612,11 @@ namespace SOLVOVIO.ViewModel
                 CarrTax = Math.Round(CarrNet * Sdo.Instance.GetTaxCodeRecordFromCache(CarrTaxCode).Rate / 100, 2);
                 CarrGross = Math.Round(CarrNet + CarrTax, 2);
                 AddTaxAnalysis(CarrTaxCode, CarrNet, CarrTax);
+            }
+            else
+            {
+                CarrTax = 0;
+                CarrGross = CarrNet;
             }
 
             InvoiceNet = ItemsNet + CarrNet;
